@@ -11,6 +11,7 @@ using Sumo;
 using Sumo.Framework;
 using Sumo.Framework.Dialogs;
 using Sumo.ImageScraping;
+using Sumo.MultiWall;
 
 /// <summary>
 /// Panel that collects images from a folder or web address, pages through them one at a time and
@@ -139,7 +140,7 @@ public sealed class ImageBrowser : UserControl
         item3.Click += this.Download;
 
         //Folder menu
-        this.userControl1.AddFolderSelectedHandler(new EventHandler<Sumo.DataEventArgs<string>>(this.frmFind));
+        this.userControl1.AddDirectorySelectHandler(new EventHandler<Sumo.DataEventArgs<string>>(this.frmFind));
         this.userControl1.AddFolderSelectedHandler(new EventHandler(this.OpenSaveFolder));
 
         //Timer for autocycling
@@ -628,10 +629,8 @@ public sealed class ImageBrowser : UserControl
     /// <summary>
     /// Adds a handler for a changed url list.
     /// </summary>
-	public void AddAutoCycleStarted(EventHandler<Sumo.DataEventArgs<List<String>>> DisposableEvent)
+	public void AddUrlsChanged(EventHandler<Sumo.DataEventArgs<List<String>>> DisposableEvent)
 	{
-		// This overload adds to UrlsChanged, not AutoCycleStarted; the compiler picks it by the
-		// handler's type.
 		EventHandler<Sumo.DataEventArgs<List<String>>> handler = this.UrlsChanged;
 		EventHandler<Sumo.DataEventArgs<List<String>>> original;
 		for (; ; )
@@ -644,9 +643,8 @@ public sealed class ImageBrowser : UserControl
     /// <summary>
     /// Removes a handler for a changed url list.
     /// </summary>
-	public void RemoveAutoCycleStarted(EventHandler<Sumo.DataEventArgs<List<String>>> DisposableEvent)
+	public void RemoveUrlsChanged(EventHandler<Sumo.DataEventArgs<List<String>>> DisposableEvent)
 	{
-		// This overload removes from UrlsChanged; the compiler picks it by the handler's type.
 		EventHandler<Sumo.DataEventArgs<List<String>>> handler = this.UrlsChanged;
 		EventHandler<Sumo.DataEventArgs<List<String>>> original;
 		for (; ; )
@@ -659,9 +657,8 @@ public sealed class ImageBrowser : UserControl
     /// <summary>
     /// Adds a handler that receives the url of an applied image.
     /// </summary>
-	public void AddAutoCycleStarted(EventHandler<Sumo.DataEventArgs<String>> DisposableEvent)
+	public void AddCurrentUrlChanged(EventHandler<Sumo.DataEventArgs<String>> DisposableEvent)
 	{
-		// This overload adds to Applied; the compiler picks it by the handler's type.
 		EventHandler<Sumo.DataEventArgs<String>> handler = this.Applied;
 		EventHandler<Sumo.DataEventArgs<String>> original;
 		for (; ; )
@@ -674,9 +671,8 @@ public sealed class ImageBrowser : UserControl
     /// <summary>
     /// Removes a handler that receives the url of an applied image.
     /// </summary>
-	public void RemoveAutoCycleStarted(EventHandler<Sumo.DataEventArgs<String>> DisposableEvent)
+	public void RemoveCurrentUrlChanged(EventHandler<Sumo.DataEventArgs<String>> DisposableEvent)
 	{
-		// This overload removes from Applied; the compiler picks it by the handler's type.
 		EventHandler<Sumo.DataEventArgs<String>> handler = this.Applied;
 		EventHandler<Sumo.DataEventArgs<String>> original;
 		for (; ; )
@@ -1205,6 +1201,7 @@ public sealed class ImageBrowser : UserControl
             }
             this.StartWorker();
             this.EnableBtns();
+            Sumo.Event.OnEventHandler<List<String>>(this.UrlsChanged, this, new List<String>(this.urls));
         });
 
         System.Action done = new System.Action(delegate()
@@ -1212,6 +1209,9 @@ public sealed class ImageBrowser : UserControl
             this.scope.Begin(delegate()
             {
                 this.ShowResult();
+                // DoScrape stopped the cycle's timer; the next interval starts once this scrape is done.
+                if (this.Profile.AutoCycle)
+                    this.timer.Reset();
             });
         });
         // The loading icon is centred at its own size; real images later switch to Zoom.

@@ -13,6 +13,7 @@ using System.Windows.Forms;
 
 using Sumo.Framework;
 using Sumo.Framework.Dialogs;
+using Sumo.MultiWall;
 
 #endregion
 
@@ -72,10 +73,10 @@ public sealed partial class WallpaperThumbnail : UserControl
 
         this.ContextMenu = new ContextMenu();
         _contextSaveAs      = this.ContextMenu.MenuItems.Add(MultiWallResources.WallpaperItem_ContextMenu_SaveAs);
-        _contextSaveAs.Click += OnContextDisableClick;
+        _contextSaveAs.Click += OnContextSaveAsClick;
 
         _contextCopyUrl     = this.ContextMenu.MenuItems.Add(MultiWallResources.WallpaperItem_ContextMenu_CopyUrl);
-        _contextCopyUrl.Click += OnContextRemoveClick;
+        _contextCopyUrl.Click += OnContextCopyUrlClick;
 
         _contextShare       = this.ContextMenu.MenuItems.Add(MultiWallResources.WallpaperItem_ContextMenu_Share);
 
@@ -85,10 +86,10 @@ public sealed partial class WallpaperThumbnail : UserControl
         this.ContextMenu.MenuItems.Add(MultiWallResources.WallpaperItem_ContextMenu_Share);
 
         MenuItem _contextRefresh = this.ContextMenu.MenuItems.Add(MultiWallResources.WallpaperItem_ContextMenu_Refresh);
-        _contextRefresh.Click += OnContextOpenOriginalClick;
+        _contextRefresh.Click += OnContextRefreshClick;
 
         MenuItem _contextDelete  = this.ContextMenu.MenuItems.Add(MultiWallResources.WallpaperItem_ContextMenu_Delete);
-        _contextDelete.Click += OnContextSaveAsClick;
+        _contextDelete.Click += OnContextRemoveClick;
     }
 
     #endregion
@@ -257,7 +258,27 @@ public sealed partial class WallpaperThumbnail : UserControl
     /// </summary>
     void OnContextRemoveClick(object sender, EventArgs e)
     {
+        DialogResult r = MessageBox.Show(this, MultiWallResources.WallpaperItem_Confirm_Delete, MultiWallResources.General_Sumo, MessageBoxButtons.OKCancel);
+
+        if (r != DialogResult.OK) return;
+
         AsyncUtilities.BeginAsyncMethod(RemoveWallpaper, OnRemoveCompleted);
+    }
+
+    /// <summary>
+    /// Puts the wallpaper's path or address on the clipboard.
+    /// </summary>
+    void OnContextCopyUrlClick(object sender, EventArgs e)
+    {
+        Clipboard.SetText(this.GetWallpaper().Original);
+    }
+
+    /// <summary>
+    /// Reads the wallpaper's details again from its file.
+    /// </summary>
+    void OnContextRefreshClick(object sender, EventArgs e)
+    {
+        GetFullImageBackground();
     }
 
     /// <summary>
@@ -286,7 +307,7 @@ public sealed partial class WallpaperThumbnail : UserControl
     /// </summary>
     void OnContextApplyClick(object sender, EventArgs e)
     {
-        DialogResult r = MessageBox.Show(this, MultiWallResources.WallpaperItem_Confirm_Delete, MultiWallResources.General_Sumo, MessageBoxButtons.OKCancel);
+        DialogResult r = MessageBox.Show(this, MultiWallResources.WallpaperItem_Confirm_MakeDesktop, MultiWallResources.General_Sumo, MessageBoxButtons.OKCancel);
 
         if (r != DialogResult.OK) return;
 
@@ -514,24 +535,45 @@ public sealed partial class WallpaperThumbnail : UserControl
     {
         public WallpaperThumbnail owner;
         public bool highlighted;
+
+        public void Apply()
+        {
+            owner._isSelected = highlighted;
+            owner.BackColor = highlighted ? owner._normalColor : owner._backColor;
+        }
     }
 
     private sealed partial class ApplyCompletedContext
     {
         public AsyncResultEventArgs result;
         public WallpaperThumbnail owner;
+
+        public void ReportError()
+        {
+            MessageBox.Show(owner, result.Error.Message, MultiWallResources.General_Sumo);
+        }
     }
 
     private sealed partial class RemoveCompletedContext
     {
         public AsyncResultEventArgs result;
         public WallpaperThumbnail owner;
+
+        public void ReportError()
+        {
+            MessageBox.Show(owner, result.Error.Message, MultiWallResources.General_Sumo);
+        }
     }
 
     private sealed partial class DisableCompletedContext
     {
         public AsyncResultEventArgs result;
         public WallpaperThumbnail owner;
+
+        public void ReportError()
+        {
+            MessageBox.Show(owner, result.Error.Message, MultiWallResources.General_Sumo);
+        }
     }
 
     #endregion

@@ -1,5 +1,6 @@
 namespace Sumo.MultiWall;
 
+using System.Drawing;
 using System.Windows.Forms;
 
 public sealed partial class BannerControl : UserControl
@@ -25,5 +26,27 @@ public sealed partial class BannerControl : UserControl
         }
 
         base.Dispose(disposing);
+    }
+
+    private void InitializeComponent()
+    {
+        this.captionLabel = new Label();
+        this.iconPictureBox = new PictureBox();
+        ((System.ComponentModel.ISupportInitialize)this.iconPictureBox).BeginInit();
+        this.SuspendLayout();
+        this.captionLabel.Dock = DockStyle.Fill;
+        this.captionLabel.Font = new Font("Trebuchet MS", 12F);
+        this.captionLabel.Name = "captionLabel";
+        this.captionLabel.TextAlign = ContentAlignment.MiddleLeft;
+        this.iconPictureBox.Dock = DockStyle.Left;
+        this.iconPictureBox.Name = "iconPictureBox";
+        this.iconPictureBox.Size = new Size(40, 40);
+        this.iconPictureBox.SizeMode = PictureBoxSizeMode.CenterImage;
+        this.Controls.Add(this.captionLabel);
+        this.Controls.Add(this.iconPictureBox);
+        this.Name = "BannerControl";
+        this.Size = new Size(300, 40);
+        ((System.ComponentModel.ISupportInitialize)this.iconPictureBox).EndInit();
+        this.ResumeLayout(false);
     }
 }

@@ -2,7 +2,7 @@ using System;
 using System.Windows.Forms;
 using System.Drawing;
 using System.IO;
-using Sumo.Framework.Dialogs.PickAlgorithmControl;
+using Sumo.Framework.Dialogs;
 
 namespace Sumo.MultiWall
 {

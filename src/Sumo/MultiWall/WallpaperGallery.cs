@@ -3,6 +3,8 @@ namespace Sumo.MultiWall;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Win32;
@@ -50,5 +52,157 @@ public sealed partial class WallpaperGallery : UserControl
         }
 
         base.Dispose(disposing);
+    }
+
+    public void AddPathSelected(EventHandler<DataEventArgs<string>> handler)
+    {
+        this.pathSelected += handler;
+    }
+
+    /// <summary>
+    /// The paths of the thumbnails shown, in their order.
+    /// </summary>
+    public List<string> GetPaths()
+    {
+        return this.flowLayoutPanel.Controls.Cast<WallpaperThumbnail>().Select(t => t.GetWallpaper().Original).ToList();
+    }
+
+    /// <summary>
+    /// Shows a thumbnail for each image file of the folder, loaded in the background in the order
+    /// of the filter; a folder that does not exist shows none.
+    /// </summary>
+    public void LoadFolder(string path, SearchOption searchOption, WallpaperFilterType filter, Rectangle screenBounds)
+    {
+        this.fifoManager.Clear();
+        foreach (var thumbnail in this.thumbnails.Values)
+        {
+            thumbnail.Dispose();
+        }
+
+        this.thumbnails.Clear();
+        this.flowLayoutPanel.Controls.Clear();
+        this.currentPath = path;
+        this.visibleBounds = screenBounds;
+        lock (this.requestedPaths)
+        {
+            this.requestedPaths.Clear();
+            this.pendingPath = path;
+        }
+
+        if (!Sumo.Directory.Exists(path))
+        {
+            return;
+        }
+
+        this.loadThreadStart = () =>
+        {
+            var files = new DirectoryInfo(path).GetFiles("*", searchOption).Where(f => UrlHelper.IsImagePath(f.Name));
+            files = filter == WallpaperFilterType.New
+                ? files.OrderByDescending(f => f.LastWriteTime)
+                : files.OrderBy(f => f.FullName, StringComparer.OrdinalIgnoreCase);
+            foreach (var file in files)
+            {
+                lock (this.requestedPaths)
+                {
+                    if (this.pendingPath != path)
+                    {
+                        return;
+                    }
+
+                    this.requestedPaths.Add(file.FullName);
+                }
+
+                this.fifoManager.Enqueue(() => this.LoadThumbnail(path, file.FullName));
+            }
+        };
+        this.loadThread = new Thread(this.loadThreadStart) { IsBackground = true };
+        this.loadThread.Start();
+    }
+
+    /// <summary>
+    /// Reads one wallpaper and its thumbnail image, then shows it unless another folder was
+    /// loaded meanwhile.
+    /// </summary>
+    private void LoadThumbnail(string folder, string file)
+    {
+        lock (this.requestedPaths)
+        {
+            if (this.pendingPath != folder || !this.requestedPaths.Contains(file))
+            {
+                return;
+            }
+        }
+
+        Wallpaper wallpaper = LabelText.GetFullImage(file);
+        Image image = this.thumbnailCache.GetThumbnail(wallpaper);
+        this.synchronizationScope.Begin(() =>
+        {
+            lock (this.requestedPaths)
+            {
+                if (this.pendingPath != folder || !this.requestedPaths.Remove(file))
+                {
+                    return;
+                }
+            }
+
+            var thumbnail = new WallpaperThumbnail(wallpaper, this.visibleBounds);
+            thumbnail.AddSelected(this.OnThumbnailSelected);
+            thumbnail.AddDeleted(this.OnThumbnailDeleted);
+            this.thumbnails[file] = thumbnail;
+            this.flowLayoutPanel.Controls.Add(thumbnail);
+            thumbnail.SetThumbnailImage(image);
+            thumbnail.SetHighlighted(file == this.selectedPath);
+        });
+    }
+
+    private void OnThumbnailSelected(object sender, EventArgs e)
+    {
+        var selected = (WallpaperThumbnail)sender;
+        foreach (var thumbnail in this.thumbnails.Values.Where(t => t != selected))
+        {
+            thumbnail.SetHighlighted(false);
+        }
+
+        this.selectedPath = selected.GetWallpaper().Original;
+        Event.OnEventHandler(this.pathSelected, this, this.selectedPath);
+    }
+
+    private void OnThumbnailDeleted(object sender, EventArgs e)
+    {
+        var thumbnail = (WallpaperThumbnail)sender;
+        this.synchronizationScope.Begin(() =>
+        {
+            this.thumbnails.Remove(thumbnail.GetWallpaper().Original);
+            this.flowLayoutPanel.Controls.Remove(thumbnail);
+            thumbnail.Dispose();
+        });
+    }
+
+    private void OnDisposed(object sender, EventArgs e)
+    {
+        lock (this.requestedPaths)
+        {
+            this.pendingPath = null;
+        }
+
+        this.fifoManager.Clear();
+    }
+
+    private void InitializeComponent()
+    {
+        this.flowLayoutPanel = new FlowLayoutPanel();
+        this.SuspendLayout();
+        this.flowLayoutPanel.AutoScroll = true;
+        this.flowLayoutPanel.Dock = DockStyle.Fill;
+        this.flowLayoutPanel.Location = new Point(0, 0);
+        this.flowLayoutPanel.Name = "flowLayoutPanel";
+        this.flowLayoutPanel.Size = new Size(300, 400);
+        this.flowLayoutPanel.TabIndex = 0;
+        this.AutoScaleMode = AutoScaleMode.Inherit;
+        this.BackColor = Color.Silver;
+        this.Controls.Add(this.flowLayoutPanel);
+        this.Name = "WallpaperGallery";
+        this.Size = new Size(300, 400);
+        this.ResumeLayout(false);
     }
 }

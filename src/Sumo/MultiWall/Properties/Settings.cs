@@ -22,7 +22,7 @@ namespace Sumo.MultiWall.Properties {
         /// </summary>
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("http://updates.example/multiwall/Update.xml")]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://127.0.0.1:8765/Update.xml")]
         public string UpdateURL {
             get {
                 // The base indexer returns object, hence the cast.

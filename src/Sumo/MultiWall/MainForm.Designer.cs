@@ -1,0 +1,254 @@
+namespace Sumo.MultiWall;
+
+using System.Drawing;
+using System.Windows.Forms;
+using Sumo.Framework;
+
+public sealed partial class MainForm
+{
+    private void InitializeComponent()
+    {
+        this.components = new System.ComponentModel.Container();
+        this.toolTip = new ToolTip(this.components);
+        this.notifyIcon = new NotifyIcon(this.components);
+        this.topPanel = new Panel();
+        this.logoPictureBox = new PictureBox();
+        this.titleLabel = new Label();
+        this.linkLabel = new LinkLabel();
+        this.reloadPictureBox = new PictureBox();
+        this.buttonPanel = new Panel();
+        this.menuButton = new Button();
+        this.menuPanel = new Panel();
+        this.menuStrip = new MenuStrip();
+        this.menuDropDownButton = new ToolStripDropDownButton();
+        this.importMenuItem = new ToolStripMenuItem();
+        this.exportMenuItem = new ToolStripMenuItem();
+        this.tabControl = new TabControl();
+        this.wallpapersTabPage = new TabPage();
+        this.browserTabPage = new TabPage();
+        this.imageBrowser = new ImageBrowser();
+        this.splitContainer = new FancySplitContainer();
+        this.galleryPanel = new Panel();
+        this.pathPanel = new Panel();
+        this.pathControl = new FileSystemControl();
+        this.navigationToolStrip = new FancyToolStrip();
+        this.backButton = new ToolStripButton();
+        this.forwardButton = new ToolStripButton();
+        this.galleryToolStrip = new FancyToolStrip();
+        this.galleryLabel = new ToolStripLabel();
+        this.gallerySeparator = new ToolStripSeparator();
+        this.viewDropDown = new FancyEnumToolstripDropDownList();
+        this.refreshButton = new ToolStripButton();
+        this.openFolderButton = new ToolStripButton();
+        this.galleryHostPanel = new Panel();
+        this.wallpaperGallery = new WallpaperGallery();
+        this.previewPanel = new Panel();
+        this.filterToolStrip = new FancyToolStrip();
+        this.sortLabel = new ToolStripLabel();
+        this.filterLabel = new ToolStripLabel();
+        this.modeDropDown = new FancyEnumDropDownList();
+        this.orientationDropDown = new FancyEnumDropDownList();
+        this.sizeDropDown = new FancyEnumDropDownList();
+        this.infoPanel = new Panel();
+        this.statusLabel = new Label();
+        this.intervalLabel = new Label();
+        this.depthLabel = new Label();
+        this.bottomPanel = new Panel();
+        this.previousButton = new Button();
+        this.applyButton = new Button();
+        this.nextButton = new Button();
+        this.modeCheckBox = new CheckBox();
+        this.optionCheckBox = new CheckBox();
+        this.SuspendLayout();
+
+        // Top panel: logo, title and link on the left; reload, menu and menu button on the right.
+        this.logoPictureBox.Dock = DockStyle.Left;
+        this.logoPictureBox.Name = "logoPictureBox";
+        this.logoPictureBox.Size = new Size(50, 50);
+        this.logoPictureBox.Image = IconResources.screen;
+        this.logoPictureBox.SizeMode = PictureBoxSizeMode.CenterImage;
+        this.titleLabel.Font = new Font("Trebuchet MS", 14F);
+        this.titleLabel.Location = new Point(55, 5);
+        this.titleLabel.Name = "titleLabel";
+        this.titleLabel.Size = new Size(400, 26);
+        this.titleLabel.Text = MultiWallResources.General_Sumo;
+        this.linkLabel.AutoEllipsis = true;
+        this.linkLabel.Location = new Point(57, 32);
+        this.linkLabel.Name = "linkLabel";
+        this.linkLabel.Size = new Size(600, 18);
+        this.reloadPictureBox.Dock = DockStyle.Right;
+        this.reloadPictureBox.Image = IconResources.arrow_right;
+        this.reloadPictureBox.Name = "reloadPictureBox";
+        this.reloadPictureBox.Size = new Size(30, 55);
+        this.reloadPictureBox.SizeMode = PictureBoxSizeMode.CenterImage;
+        this.toolTip.SetToolTip(this.reloadPictureBox, "Reload monitors");
+        this.menuDropDownButton.DropDownItems.AddRange(new ToolStripItem[] { this.importMenuItem, this.exportMenuItem });
+        this.menuDropDownButton.Name = "menuDropDownButton";
+        this.menuDropDownButton.Text = "Profile";
+        this.importMenuItem.Name = "importMenuItem";
+        this.importMenuItem.Text = "Import...";
+        this.exportMenuItem.Name = "exportMenuItem";
+        this.exportMenuItem.Text = "Export...";
+        this.menuStrip.Dock = DockStyle.Fill;
+        this.menuStrip.Items.Add(this.menuDropDownButton);
+        this.menuStrip.Name = "menuStrip";
+        this.menuPanel.Controls.Add(this.menuStrip);
+        this.menuPanel.Dock = DockStyle.Right;
+        this.menuPanel.Name = "menuPanel";
+        this.menuPanel.Size = new Size(80, 55);
+        this.menuButton.Dock = DockStyle.Fill;
+        this.menuButton.Name = "menuButton";
+        this.menuButton.Text = "Menu";
+        this.buttonPanel.Controls.Add(this.menuButton);
+        this.buttonPanel.Dock = DockStyle.Right;
+        this.buttonPanel.Name = "buttonPanel";
+        this.buttonPanel.Padding = new Padding(5, 12, 5, 12);
+        this.buttonPanel.Size = new Size(80, 55);
+        this.topPanel.Controls.Add(this.titleLabel);
+        this.topPanel.Controls.Add(this.linkLabel);
+        this.topPanel.Controls.Add(this.logoPictureBox);
+        this.topPanel.Controls.Add(this.reloadPictureBox);
+        this.topPanel.Controls.Add(this.menuPanel);
+        this.topPanel.Controls.Add(this.buttonPanel);
+        this.topPanel.Dock = DockStyle.Top;
+        this.topPanel.Name = "topPanel";
+        this.topPanel.Size = new Size(1000, 55);
+
+        // Gallery side: path box, navigation strip, gallery strip and the gallery itself.
+        this.pathControl.Dock = DockStyle.Fill;
+        this.pathControl.Name = "pathControl";
+        this.pathPanel.Controls.Add(this.pathControl);
+        this.pathPanel.Dock = DockStyle.Top;
+        this.pathPanel.Name = "pathPanel";
+        this.pathPanel.Padding = new Padding(3);
+        this.pathPanel.Size = new Size(300, 30);
+        this.backButton.Name = "backButton";
+        this.backButton.Text = "Back";
+        this.forwardButton.Name = "forwardButton";
+        this.forwardButton.Text = "Forward";
+        this.navigationToolStrip.GripStyle = ToolStripGripStyle.Hidden;
+        this.navigationToolStrip.Items.AddRange(new ToolStripItem[] { this.backButton, this.forwardButton });
+        this.navigationToolStrip.Name = "navigationToolStrip";
+        this.galleryLabel.Name = "galleryLabel";
+        this.galleryLabel.Text = "View";
+        this.gallerySeparator.Name = "gallerySeparator";
+        this.viewDropDown.Name = "viewDropDown";
+        this.refreshButton.Name = "refreshButton";
+        this.refreshButton.Text = "Refresh";
+        this.openFolderButton.Name = "openFolderButton";
+        this.openFolderButton.Text = "Open folder";
+        this.galleryToolStrip.GripStyle = ToolStripGripStyle.Hidden;
+        this.galleryToolStrip.Items.AddRange(new ToolStripItem[] { this.galleryLabel, this.viewDropDown, this.gallerySeparator, this.refreshButton, this.openFolderButton });
+        this.galleryToolStrip.Name = "galleryToolStrip";
+        this.wallpaperGallery.Dock = DockStyle.Fill;
+        this.wallpaperGallery.Name = "wallpaperGallery";
+        this.galleryHostPanel.Controls.Add(this.wallpaperGallery);
+        this.galleryHostPanel.Dock = DockStyle.Fill;
+        this.galleryHostPanel.Name = "galleryHostPanel";
+        this.galleryPanel.Controls.Add(this.galleryHostPanel);
+        this.galleryPanel.Controls.Add(this.galleryToolStrip);
+        this.galleryPanel.Controls.Add(this.navigationToolStrip);
+        this.galleryPanel.Controls.Add(this.pathPanel);
+        this.galleryPanel.Dock = DockStyle.Fill;
+        this.galleryPanel.Name = "galleryPanel";
+
+        // Preview side: the filter strip with the three drop-downs, the preview and the info labels.
+        this.sortLabel.Name = "sortLabel";
+        this.sortLabel.Text = "Mode";
+        this.filterLabel.Name = "filterLabel";
+        this.filterLabel.Text = "Filter";
+        this.modeDropDown.Name = "modeDropDown";
+        this.modeDropDown.Width = 170;
+        this.orientationDropDown.Name = "orientationDropDown";
+        this.orientationDropDown.Width = 130;
+        this.sizeDropDown.Name = "sizeDropDown";
+        this.sizeDropDown.Width = 150;
+        this.filterToolStrip.GripStyle = ToolStripGripStyle.Hidden;
+        this.filterToolStrip.Items.AddRange(new ToolStripItem[]
+        {
+            this.sortLabel, new ToolStripControlHost(this.modeDropDown), new ToolStripControlHost(this.orientationDropDown),
+            this.filterLabel, new ToolStripControlHost(this.sizeDropDown)
+        });
+        this.filterToolStrip.Name = "filterToolStrip";
+        this.previewPanel.BackColor = Color.Black;
+        this.previewPanel.Dock = DockStyle.Fill;
+        this.previewPanel.Name = "previewPanel";
+        this.statusLabel.Dock = DockStyle.Fill;
+        this.statusLabel.Name = "statusLabel";
+        this.intervalLabel.Dock = DockStyle.Right;
+        this.intervalLabel.Name = "intervalLabel";
+        this.intervalLabel.Size = new Size(120, 60);
+        this.intervalLabel.TextAlign = ContentAlignment.MiddleCenter;
+        this.depthLabel.Dock = DockStyle.Right;
+        this.depthLabel.Name = "depthLabel";
+        this.depthLabel.Size = new Size(120, 60);
+        this.depthLabel.TextAlign = ContentAlignment.MiddleCenter;
+        this.infoPanel.Controls.Add(this.statusLabel);
+        this.infoPanel.Controls.Add(this.intervalLabel);
+        this.infoPanel.Controls.Add(this.depthLabel);
+        this.infoPanel.Dock = DockStyle.Bottom;
+        this.infoPanel.Name = "infoPanel";
+        this.infoPanel.Size = new Size(600, 60);
+        this.splitContainer.Dock = DockStyle.Fill;
+        this.splitContainer.FixedPanel = FixedPanel.Panel1;
+        this.splitContainer.Size = new Size(992, 573);
+        this.splitContainer.Name = "splitContainer";
+        this.splitContainer.Panel1.Controls.Add(this.galleryPanel);
+        this.splitContainer.Panel2.Controls.Add(this.previewPanel);
+        this.splitContainer.Panel2.Controls.Add(this.filterToolStrip);
+        this.splitContainer.Panel2.Controls.Add(this.infoPanel);
+
+        // The two tabs.
+        this.wallpapersTabPage.Controls.Add(this.splitContainer);
+        this.wallpapersTabPage.Name = "wallpapersTabPage";
+        this.wallpapersTabPage.Text = "Wallpapers";
+        this.imageBrowser.Dock = DockStyle.Fill;
+        this.imageBrowser.Name = "imageBrowser";
+        this.browserTabPage.Controls.Add(this.imageBrowser);
+        this.browserTabPage.Name = "browserTabPage";
+        this.browserTabPage.Text = "Browser";
+        this.tabControl.Controls.Add(this.wallpapersTabPage);
+        this.tabControl.Controls.Add(this.browserTabPage);
+        this.tabControl.Dock = DockStyle.Fill;
+        this.tabControl.Size = new Size(1000, 599);
+        this.tabControl.Name = "tabControl";
+
+        // Bottom panel: Previous, Apply, Next and the two check boxes.
+        this.previousButton.Location = new Point(10, 8);
+        this.previousButton.Name = "previousButton";
+        this.previousButton.Size = new Size(100, 30);
+        this.previousButton.Text = "Previous";
+        this.applyButton.Location = new Point(115, 8);
+        this.applyButton.Name = "applyButton";
+        this.applyButton.Size = new Size(140, 30);
+        this.applyButton.Text = "Apply";
+        this.nextButton.Location = new Point(260, 8);
+        this.nextButton.Name = "nextButton";
+        this.nextButton.Size = new Size(100, 30);
+        this.nextButton.Text = "Next";
+        this.modeCheckBox.AutoSize = true;
+        this.modeCheckBox.Location = new Point(380, 14);
+        this.modeCheckBox.Name = "modeCheckBox";
+        this.modeCheckBox.Text = "One image per monitor";
+        this.optionCheckBox.AutoSize = true;
+        this.optionCheckBox.Location = new Point(560, 14);
+        this.optionCheckBox.Name = "optionCheckBox";
+        this.optionCheckBox.Text = Localization.Bezel;
+        this.bottomPanel.Controls.AddRange(new Control[] { this.previousButton, this.applyButton, this.nextButton, this.modeCheckBox, this.optionCheckBox });
+        this.bottomPanel.Dock = DockStyle.Bottom;
+        this.bottomPanel.Name = "bottomPanel";
+        this.bottomPanel.Size = new Size(1000, 46);
+
+        this.notifyIcon.Icon = SystemIcons.Application;
+        this.notifyIcon.Text = MultiWallResources.General_Sumo;
+
+        this.ClientSize = new Size(1000, 700);
+        this.Controls.Add(this.tabControl);
+        this.Controls.Add(this.topPanel);
+        this.Controls.Add(this.bottomPanel);
+        this.Name = "MainForm";
+        this.StartPosition = FormStartPosition.CenterScreen;
+        this.Text = MultiWallResources.General_Sumo;
+        this.ResumeLayout(false);
+    }
+}

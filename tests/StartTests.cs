@@ -1,0 +1,27 @@
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace MultiWall.Tests;
+
+using System.Windows.Forms;
+using Sumo.MultiWall;
+using Xunit;
+
+public class StartTests
+{
+    [Fact]
+    public void MainWindowHoldsBothTabsAndANewProfile()
+    {
+        Ui.Run(() =>
+        {
+            var form = Ui.Start();
+            var tabs = Ui.Get<TabControl>(form, "tabControl");
+            Assert.Equal(2, tabs.TabPages.Count);
+            Assert.Contains(Ui.Get<WallpaperGallery>(form, "wallpaperGallery"), Ui.All(tabs.TabPages[0]));
+            Assert.Contains(Ui.Get<ImageBrowser>(form, "imageBrowser"), Ui.All(tabs.TabPages[1]));
+            var profile = Ui.Get<Profile>(form, "profile");
+            Assert.Equal(60, profile.AutoCycleIntervalMinutes);
+            Assert.Equal(WallpaperMode.AutoCropCenter, profile.WallpaperMode);
+            Ui.Exit(form);
+        });
+    }
+}

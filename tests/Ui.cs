@@ -134,15 +134,15 @@ public static class Ui
 
     public static object Call(object owner, string name, params object[] args)
     {
-        var type = owner as Type ?? owner.GetType();
-        while (type.GetMethod(name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly) == null)
+        const BindingFlags all = BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public;
+        for (var type = owner as Type ?? owner.GetType(); ; type = type.BaseType)
         {
-            type = type.BaseType;
+            var method = type.GetMethods(all | BindingFlags.DeclaredOnly).FirstOrDefault(m => m.Name == name && m.GetParameters().Length == args.Length);
+            if (method != null)
+            {
+                return method.Invoke(owner is Type ? null : owner, args);
+            }
         }
-
-        return type.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly)
-            .First(m => m.Name == name && m.GetParameters().Length == args.Length)
-            .Invoke(owner is Type ? null : owner, args);
     }
 
     private static FieldInfo Field(Type type, string name)

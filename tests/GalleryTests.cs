@@ -1,0 +1,172 @@
+namespace MultiWall.Tests;
+
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Sumo.Framework;
+using Sumo.MultiWall;
+using Xunit;
+
+public class GalleryTests
+{
+    private static WallpaperGallery Gallery(MainForm form) => Ui.Get<WallpaperGallery>(form, "wallpaperGallery");
+
+    private static WallpaperThumbnail[] Thumbnails(MainForm form) =>
+        Ui.Get<FlowLayoutPanel>(Gallery(form), "flowLayoutPanel").Controls.Cast<WallpaperThumbnail>().ToArray();
+
+    private static void Type(MainForm form, string path) => ((Control)Ui.Get<FileSystemControl>(form, "pathControl")).Text = path;
+
+    private static void WaitForCount(MainForm form, int count) => Ui.WaitFor(() => Gallery(form).GetPaths().Count == count, count + " thumbnails");
+
+    [Fact]
+    public void TypedFolderShowsOneLocalThumbnailPerImage()
+    {
+        var folder = Ui.Folder(Color.Red, Color.Green, Color.Blue);
+        File.WriteAllText(Path.Combine(folder, "notes.txt"), "not an image");
+        Ui.Run(() =>
+        {
+            var form = Ui.Start();
+            Type(form, folder);
+            WaitForCount(form, 3);
+            Assert.Equal(folder, Ui.Get<Profile>(form, "profile").Path);
+            var wallpaper = Thumbnails(form)[1].GetWallpaper();
+            Assert.True(wallpaper.IsLocal);
+            Assert.Equal(Path.Combine(folder, "image1.png"), wallpaper.Original);
+            Assert.Equal(wallpaper.Original, wallpaper.Thumbnail);
+            Assert.Equal(new Size(41, 30), new Size(wallpaper.Width, wallpaper.Height));
+            Assert.Equal(new FileInfo(wallpaper.Original).Length, wallpaper.Size);
+            Assert.StartsWith(wallpaper.Original + "\n", wallpaper.GetToolTipText());
+            Ui.Exit(form);
+        });
+    }
+
+    [Fact]
+    public void MissingFolderShowsNothingAndKeepsTheProfile()
+    {
+        var folder = Ui.Folder(Color.Red);
+        Ui.Run(() =>
+        {
+            var form = Ui.Start();
+            Type(form, folder);
+            WaitForCount(form, 1);
+            Type(form, folder + "-missing");
+            Ui.Pump(300);
+            Assert.Empty(Gallery(form).GetPaths());
+            Assert.Equal(folder, Ui.Get<Profile>(form, "profile").Path);
+            Ui.Exit(form);
+        });
+    }
+
+    [Fact]
+    public void ClickHighlightsOneThumbnailAndMakesItCurrent()
+    {
+        var folder = Ui.Folder(Color.Red, Color.Green);
+        Ui.Run(() =>
+        {
+            var form = Ui.Start();
+            Type(form, folder);
+            WaitForCount(form, 2);
+            var thumbnails = Thumbnails(form);
+            foreach (var thumbnail in thumbnails)
+            {
+                Ui.Call(thumbnail, "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0));
+            }
+
+            Assert.False(thumbnails[0].IsHighlighted());
+            Assert.True(thumbnails[1].IsHighlighted());
+            Assert.Equal(thumbnails[1].GetWallpaper().Original, Ui.Get<string>(form, "currentPath"));
+            Ui.Exit(form);
+        });
+    }
+
+    [Fact]
+    public void BackAndForwardMoveThroughTheFoldersVisited()
+    {
+        var first = Ui.Folder(Color.Red);
+        var second = Ui.Folder(Color.Red, Color.Blue);
+        Ui.Run(() =>
+        {
+            var form = Ui.Start();
+            var back = Ui.Get<ToolStripButton>(form, "backButton");
+            var forward = Ui.Get<ToolStripButton>(form, "forwardButton");
+            Type(form, first);
+            Type(form, second);
+            WaitForCount(form, 2);
+            Assert.True(back.Enabled);
+            Assert.False(forward.Enabled);
+            back.PerformClick();
+            back.PerformClick();
+            back.PerformClick();
+            WaitForCount(form, 0);
+            Assert.False(back.Enabled);
+            forward.PerformClick();
+            WaitForCount(form, 1);
+            Assert.Equal(first, ((Control)Ui.Get<FileSystemControl>(form, "pathControl")).Text);
+            Assert.True(back.Enabled && forward.Enabled);
+            Ui.Exit(form);
+        });
+    }
+
+    [Fact]
+    public void DepthLabelTogglesSubfoldersAndTheWheelSetsThem()
+    {
+        var folder = Ui.Folder(Color.Red);
+        Ui.Draw(Path.Combine(Directory.CreateDirectory(Path.Combine(folder, "sub")).FullName, "deep.jpg"), 10, 10, Color.Blue);
+        Ui.Run(() =>
+        {
+            var form = Ui.Start();
+            var depth = Ui.Get<Label>(form, "depthLabel");
+            Type(form, folder);
+            WaitForCount(form, 1);
+            Ui.Call(depth, "OnDoubleClick", EventArgs.Empty);
+            WaitForCount(form, 2);
+            Assert.Equal(SearchOption.AllDirectories, Ui.Get<Profile>(form, "profile").SearchOption);
+            Ui.Call(depth, "OnMouseWheel", new MouseEventArgs(MouseButtons.None, 0, 0, 0, 120));
+            WaitForCount(form, 1);
+            Assert.Equal(SearchOption.TopDirectoryOnly, Ui.Get<Profile>(form, "profile").SearchOption);
+            Ui.Exit(form);
+        });
+    }
+
+    [Fact]
+    public void NewViewPutsTheNewestFileFirst()
+    {
+        var folder = Ui.Folder(Color.Red, Color.Green);
+        File.SetLastWriteTime(Path.Combine(folder, "image0.png"), DateTime.Now);
+        File.SetLastWriteTime(Path.Combine(folder, "image1.png"), DateTime.Now.AddDays(-1));
+        Ui.Run(() =>
+        {
+            var form = Ui.Start();
+            Type(form, folder);
+            WaitForCount(form, 2);
+            Ui.Get<FancyEnumToolstripDropDownList>(form, "viewDropDown").SelectedEnum = WallpaperFilterType.New;
+            WaitForCount(form, 2);
+            Assert.EndsWith("image0.png", Gallery(form).GetPaths()[0]);
+            Ui.Get<FancyEnumToolstripDropDownList>(form, "viewDropDown").SelectedEnum = WallpaperFilterType.Top;
+            Ui.Get<ToolStripButton>(form, "refreshButton").PerformClick();
+            WaitForCount(form, 2);
+            Assert.EndsWith("image1.png", Gallery(form).GetPaths()[1]);
+            Ui.Exit(form);
+        });
+    }
+
+    [Fact]
+    public void ThumbnailCacheIsSavedAtExitAndLoadedAtStart()
+    {
+        var folder = Ui.Folder(Color.Red);
+        var file = Path.Combine(folder, "image0.png");
+        Ui.Run(() =>
+        {
+            var form = Ui.Start();
+            Type(form, folder);
+            WaitForCount(form, 1);
+            Ui.Exit(form);
+            form = Ui.Start(fresh: false);
+            var cache = Ui.Get<object>(Gallery(form).thumbnailCache, "_cache");
+            Assert.True((bool)Ui.Call(cache, "ContainsKey", file));
+            Ui.Exit(form);
+        });
+    }
+}

@@ -160,9 +160,10 @@ public static class Ui
     /// <summary>A new main window as the program's start makes it, shown.</summary>
     public static MainForm Start(bool fresh = true)
     {
-        if (fresh && System.IO.Directory.Exists(AppData))
+        // The program's folders are named by appending to the app data folder's name.
+        foreach (var folder in System.IO.Directory.GetDirectories(System.IO.Path.GetDirectoryName(AppData), System.IO.Path.GetFileName(AppData) + "*").Where(f => fresh))
         {
-            System.IO.Directory.Delete(AppData, true);
+            System.IO.Directory.Delete(folder, true);
         }
 
         var form = new MainForm();

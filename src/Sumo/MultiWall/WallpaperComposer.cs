@@ -94,7 +94,7 @@ public static class WallpaperComposer
             {
                 for (float x = startX; x < target.Right; x += width)
                 {
-                    graphics.DrawImage(image, x, y, width, height);
+                    Draw(graphics, image, x, y, width, height);
                 }
             }
 
@@ -130,8 +130,23 @@ public static class WallpaperComposer
             case WallpaperMode.AutoCropRight: left = target.Right - width; break;
         }
 
-        graphics.DrawImage(image, left + profile.Pan.X, top + profile.Pan.Y, width, height);
+        Draw(graphics, image, left + profile.Pan.X, top + profile.Pan.Y, width, height);
         graphics.ResetClip();
+    }
+
+    /// <summary>
+    /// Draws the image; scaled, its outer half pixel is left out so that its edges are not
+    /// blended with the transparent space around it.
+    /// </summary>
+    private static void Draw(Graphics graphics, Image image, float x, float y, float width, float height)
+    {
+        var source = new RectangleF(0, 0, image.Width, image.Height);
+        if ((width != image.Width || height != image.Height) && image.Width > 1 && image.Height > 1)
+        {
+            source.Inflate(-0.5f, -0.5f);
+        }
+
+        graphics.DrawImage(image, new RectangleF(x, y, width, height), source, GraphicsUnit.Pixel);
     }
 
     private static float Wrap(float offset, float size)

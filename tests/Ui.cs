@@ -18,6 +18,7 @@ public static class Ui
 {
     public static readonly string Home = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "multiwall-tests-" + Guid.NewGuid().ToString("N"));
     private static readonly BlockingCollection<Action> Work = new BlockingCollection<Action>();
+    private static readonly System.Collections.Generic.List<System.Windows.Forms.Timer> Timers = new System.Collections.Generic.List<System.Windows.Forms.Timer>();
 
     static Ui()
     {
@@ -92,6 +93,7 @@ public static class Ui
     {
         var seen = new System.Collections.Generic.List<string>();
         var timer = new System.Windows.Forms.Timer { Interval = 100 };
+        Timers.Add(timer);
         timer.Tick += (s, e) =>
         {
             var dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
@@ -100,7 +102,9 @@ public static class Ui
                 return;
             }
 
-            seen.Add(dialog.Text + "|" + string.Join("|", All(dialog).Select(c => c.Text)));
+            // Mono's message box draws its text itself and keeps it in msgbox_text.
+            var message = dialog.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(dialog);
+            seen.Add(dialog.Text + "|" + message + "|" + string.Join("|", All(dialog).Select(c => c.Text)));
             var box = All(dialog).OfType<TextBox>().FirstOrDefault();
             if (text != null && box != null)
             {
@@ -178,6 +182,8 @@ public static class Ui
         Get<NotifyIcon>(form, "notifyIcon").ContextMenu.MenuItems[2].PerformClick();
         Pump(50);
         form.Dispose();
+        Timers.ForEach(t => t.Dispose());
+        Timers.Clear();
     }
 
     /// <summary>A folder of drawn images, one colour each, named in order.</summary>

@@ -1296,15 +1296,19 @@ public sealed class ImageBrowser : UserControl
         {
             if (this.work.IsBusy)
             {
+                // The busy run is left to end on its own (its result is dropped once the url has
+                // moved on) and a new worker starts: waiting for the busy one here would block the
+                // thread that must take its completion.
                 this.work.CancelAsync();
+                this.work = null;
             }
-            // Spins until the cancelled run has finished; RunWorkerAsync throws
-            // InvalidOperationException while the worker is still busy.
-            while (this.work.IsBusy)
+            else
             {
+                this.work.RunWorkerAsync();
+                return;
             }
-            this.work.RunWorkerAsync();
         }
+        this.StartWorker();
     }
     private void work_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
     {

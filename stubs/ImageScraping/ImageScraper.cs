@@ -17,7 +17,6 @@ public class ImageScraper
 
     private readonly Dictionary<string, int> nextStart = new Dictionary<string, int>();
     private int generation;
-    private Thread thread;
 
     /// <summary>
     /// Calls found for each image of the folder or address, then done; a newer search, Stop or
@@ -26,7 +25,7 @@ public class ImageScraper
     public void GetImages(Processor processor, string url, Action<string> found, Action done, bool randomPick, bool scrape, IO.SearchOption searchOption)
     {
         int mine = Interlocked.Increment(ref this.generation);
-        this.thread = new Thread(() =>
+        new Thread(() =>
         {
             try
             {
@@ -52,8 +51,7 @@ public class ImageScraper
             {
                 done();
             }
-        }) { IsBackground = true };
-        this.thread.Start();
+        }) { IsBackground = true }.Start();
     }
 
     public void Stop()
@@ -61,16 +59,10 @@ public class ImageScraper
         Interlocked.Increment(ref this.generation);
     }
 
+    /// <summary>Ends the search at once: what it still finds is dropped.</summary>
     public void Abort()
     {
         this.Stop();
-        try
-        {
-            this.thread?.Abort();
-        }
-        catch (Exception)
-        {
-        }
     }
 
     private IEnumerable<string> Find(string url, bool randomPick, IO.SearchOption searchOption)

@@ -29,6 +29,7 @@ public sealed partial class WallpaperGallery : UserControl
     public string selectedPath;
     private string pendingPath;
     private Rectangle visibleBounds;
+    private int loadGeneration;
 
     /// <summary>
     /// The scope and FIFO manager are created right after InitializeComponent. OnDisposed is hooked
@@ -83,10 +84,12 @@ public sealed partial class WallpaperGallery : UserControl
         this.flowLayoutPanel.Controls.Clear();
         this.currentPath = path;
         this.visibleBounds = screenBounds;
+        int generation;
         lock (this.requestedPaths)
         {
             this.requestedPaths.Clear();
             this.pendingPath = path;
+            generation = ++this.loadGeneration;
         }
 
         if (!Sumo.Directory.Exists(path))
@@ -104,7 +107,7 @@ public sealed partial class WallpaperGallery : UserControl
             {
                 lock (this.requestedPaths)
                 {
-                    if (this.pendingPath != path)
+                    if (this.loadGeneration != generation)
                     {
                         return;
                     }
@@ -112,7 +115,7 @@ public sealed partial class WallpaperGallery : UserControl
                     this.requestedPaths.Add(file.FullName);
                 }
 
-                this.fifoManager.Enqueue(() => this.LoadThumbnail(path, file.FullName));
+                this.fifoManager.Enqueue(() => this.LoadThumbnail(generation, file.FullName));
             }
         };
         this.loadThread = new Thread(this.loadThreadStart) { IsBackground = true };
@@ -120,14 +123,14 @@ public sealed partial class WallpaperGallery : UserControl
     }
 
     /// <summary>
-    /// Reads one wallpaper and its thumbnail image, then shows it unless another folder was
-    /// loaded meanwhile.
+    /// Reads one wallpaper and its thumbnail image, then shows it unless the gallery was loaded
+    /// again meanwhile.
     /// </summary>
-    private void LoadThumbnail(string folder, string file)
+    private void LoadThumbnail(int generation, string file)
     {
         lock (this.requestedPaths)
         {
-            if (this.pendingPath != folder || !this.requestedPaths.Contains(file))
+            if (this.loadGeneration != generation || !this.requestedPaths.Contains(file))
             {
                 return;
             }
@@ -139,7 +142,7 @@ public sealed partial class WallpaperGallery : UserControl
         {
             lock (this.requestedPaths)
             {
-                if (this.pendingPath != folder || !this.requestedPaths.Remove(file))
+                if (this.loadGeneration != generation || !this.requestedPaths.Remove(file))
                 {
                     return;
                 }
@@ -183,6 +186,7 @@ public sealed partial class WallpaperGallery : UserControl
         lock (this.requestedPaths)
         {
             this.pendingPath = null;
+            this.loadGeneration++;
         }
 
         this.fifoManager.Clear();

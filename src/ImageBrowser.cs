@@ -1209,6 +1209,8 @@ public sealed class ImageBrowser : UserControl
             this.scope.Begin(delegate()
             {
                 this.ShowResult();
+                // Finds after the first one extend the list, so paging is enabled anew once all are in.
+                this._EnableBtns();
                 // DoScrape stopped the cycle's timer; the next interval starts once this scrape is done.
                 if (this.Profile.AutoCycle)
                     this.timer.Reset();

@@ -46,8 +46,8 @@ public class BrowserTests
             WaitForImage(browser, 3);
             var back = Ui.Get<Button>(browser, "btnBack");
             var next = Ui.Get<Button>(browser, "btnNext");
+            Ui.WaitFor(() => next.Enabled, "next enabled");
             Assert.False(back.Enabled);
-            Assert.True(next.Enabled);
             Assert.Equal(Images(browser)[0], Ui.Get<string>(form, "currentPath"));
             next.PerformClick();
             Assert.Equal(1, Ui.Get<int>(browser, "index"));

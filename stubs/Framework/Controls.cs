@@ -29,6 +29,21 @@ public class FancyToolStrip : ToolStrip
         }
     }
 
+    /// <summary>A transparent strip shows its parent's colour behind its items.</summary>
+    protected override void OnPaintBackground(PaintEventArgs e)
+    {
+        if (this.BackColor.A == 255 || this.Parent == null)
+        {
+            base.OnPaintBackground(e);
+            return;
+        }
+
+        using (var brush = new SolidBrush(this.Parent.BackColor))
+        {
+            e.Graphics.FillRectangle(brush, this.ClientRectangle);
+        }
+    }
+
     protected override void OnPaint(PaintEventArgs e)
     {
         base.OnPaint(e);

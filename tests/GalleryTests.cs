@@ -16,9 +16,6 @@ public class GalleryTests
     private static WallpaperThumbnail[] Thumbnails(MainForm form) =>
         Ui.Get<FlowLayoutPanel>(Gallery(form), "flowLayoutPanel").Controls.Cast<WallpaperThumbnail>().ToArray();
 
-    private static void Type(MainForm form, string path) => ((Control)Ui.Get<FileSystemControl>(form, "pathControl")).Text = path;
-
-    private static void WaitForCount(MainForm form, int count) => Ui.WaitFor(() => Gallery(form).GetPaths().Count == count, count + " thumbnails");
 
     [Fact]
     public void TypedFolderShowsOneLocalThumbnailPerImage()
@@ -27,9 +24,7 @@ public class GalleryTests
         File.WriteAllText(Path.Combine(folder, "notes.txt"), "not an image");
         Ui.Run(() =>
         {
-            var form = Ui.Start();
-            Type(form, folder);
-            WaitForCount(form, 3);
+            var form = Ui.StartIn(folder, 3);
             Assert.Equal(folder, Ui.Get<Profile>(form, "profile").Path);
             var wallpaper = Thumbnails(form)[1].GetWallpaper();
             Assert.True(wallpaper.IsLocal);
@@ -48,10 +43,8 @@ public class GalleryTests
         var folder = Ui.Folder(Color.Red);
         Ui.Run(() =>
         {
-            var form = Ui.Start();
-            Type(form, folder);
-            WaitForCount(form, 1);
-            Type(form, folder + "-missing");
+            var form = Ui.StartIn(folder, 1);
+            Ui.Type(form, folder + "-missing");
             Ui.Pump(300);
             Assert.Empty(Gallery(form).GetPaths());
             Assert.Equal(folder, Ui.Get<Profile>(form, "profile").Path);
@@ -65,9 +58,7 @@ public class GalleryTests
         var folder = Ui.Folder(Color.Red, Color.Green);
         Ui.Run(() =>
         {
-            var form = Ui.Start();
-            Type(form, folder);
-            WaitForCount(form, 2);
+            var form = Ui.StartIn(folder, 2);
             var thumbnails = Thumbnails(form);
             foreach (var thumbnail in thumbnails)
             {
@@ -91,18 +82,18 @@ public class GalleryTests
             var form = Ui.Start();
             var back = Ui.Get<ToolStripButton>(form, "backButton");
             var forward = Ui.Get<ToolStripButton>(form, "forwardButton");
-            Type(form, first);
-            Type(form, second);
-            WaitForCount(form, 2);
+            Ui.Type(form, first);
+            Ui.Type(form, second);
+            Ui.WaitForThumbnails(form, 2);
             Assert.True(back.Enabled);
             Assert.False(forward.Enabled);
             back.PerformClick();
             back.PerformClick();
             back.PerformClick();
-            WaitForCount(form, 0);
+            Ui.WaitForThumbnails(form, 0);
             Assert.False(back.Enabled);
             forward.PerformClick();
-            WaitForCount(form, 1);
+            Ui.WaitForThumbnails(form, 1);
             Assert.Equal(first, ((Control)Ui.Get<FileSystemControl>(form, "pathControl")).Text);
             Assert.True(back.Enabled && forward.Enabled);
             Ui.Exit(form);
@@ -118,13 +109,13 @@ public class GalleryTests
         {
             var form = Ui.Start();
             var depth = Ui.Get<Label>(form, "depthLabel");
-            Type(form, folder);
-            WaitForCount(form, 1);
+            Ui.Type(form, folder);
+            Ui.WaitForThumbnails(form, 1);
             Ui.Call(depth, "OnDoubleClick", EventArgs.Empty);
-            WaitForCount(form, 2);
+            Ui.WaitForThumbnails(form, 2);
             Assert.Equal(SearchOption.AllDirectories, Ui.Get<Profile>(form, "profile").SearchOption);
             Ui.Call(depth, "OnMouseWheel", new MouseEventArgs(MouseButtons.None, 0, 0, 0, 120));
-            WaitForCount(form, 1);
+            Ui.WaitForThumbnails(form, 1);
             Assert.Equal(SearchOption.TopDirectoryOnly, Ui.Get<Profile>(form, "profile").SearchOption);
             Ui.Exit(form);
         });
@@ -138,15 +129,13 @@ public class GalleryTests
         File.SetLastWriteTime(Path.Combine(folder, "image1.png"), DateTime.Now.AddDays(-1));
         Ui.Run(() =>
         {
-            var form = Ui.Start();
-            Type(form, folder);
-            WaitForCount(form, 2);
+            var form = Ui.StartIn(folder, 2);
             Ui.Get<FancyEnumToolstripDropDownList>(form, "viewDropDown").SelectedEnum = WallpaperFilterType.New;
-            WaitForCount(form, 2);
+            Ui.WaitForThumbnails(form, 2);
             Assert.EndsWith("image0.png", Gallery(form).GetPaths()[0]);
             Ui.Get<FancyEnumToolstripDropDownList>(form, "viewDropDown").SelectedEnum = WallpaperFilterType.Top;
             Ui.Get<ToolStripButton>(form, "refreshButton").PerformClick();
-            WaitForCount(form, 2);
+            Ui.WaitForThumbnails(form, 2);
             Assert.EndsWith("image1.png", Gallery(form).GetPaths()[1]);
             Ui.Exit(form);
         });
@@ -159,9 +148,7 @@ public class GalleryTests
         var file = Path.Combine(folder, "image0.png");
         Ui.Run(() =>
         {
-            var form = Ui.Start();
-            Type(form, folder);
-            WaitForCount(form, 1);
+            var form = Ui.StartIn(folder, 1);
             Ui.Exit(form);
             form = Ui.Start(fresh: false);
             var cache = Ui.Get<object>(Gallery(form).thumbnailCache, "_cache");

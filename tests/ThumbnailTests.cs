@@ -11,13 +11,8 @@ using Xunit;
 
 public class ThumbnailTests
 {
-    private static WallpaperThumbnail Open(MainForm form, string folder)
-    {
-        ((Control)Ui.Get<FileSystemControl>(form, "pathControl")).Text = folder;
-        var gallery = Ui.Get<WallpaperGallery>(form, "wallpaperGallery");
-        Ui.WaitFor(() => gallery.GetPaths().Count == 2, "thumbnails");
-        return Ui.Get<FlowLayoutPanel>(gallery, "flowLayoutPanel").Controls.Cast<WallpaperThumbnail>().First();
-    }
+    private static WallpaperThumbnail First(MainForm form) =>
+        Ui.Get<FlowLayoutPanel>(Ui.Get<WallpaperGallery>(form, "wallpaperGallery"), "flowLayoutPanel").Controls.Cast<WallpaperThumbnail>().First();
 
     private static MenuItem Item(WallpaperThumbnail thumbnail, string text) =>
         thumbnail.ContextMenu.MenuItems.Cast<MenuItem>().First(i => i.Text == text);
@@ -28,8 +23,8 @@ public class ThumbnailTests
         var folder = Ui.Folder(Color.Red, Color.Blue);
         Ui.Run(() =>
         {
-            var form = Ui.Start();
-            var saveAs = Item(Open(form, folder), MultiWallResources.WallpaperItem_ContextMenu_SaveAs);
+            var form = Ui.StartIn(folder, 2);
+            var saveAs = Item(First(form), MultiWallResources.WallpaperItem_ContextMenu_SaveAs);
             var seen = Ui.Answer(DialogResult.OK, Path.Combine(folder, "copy.gif"), 2);
             saveAs.PerformClick();
             Assert.Contains(MultiWallResources.WallpaperItem_ContextMenu_SaveAs_Unsupported, seen[1]);
@@ -48,8 +43,8 @@ public class ThumbnailTests
         var folder = Ui.Folder(Color.Red, Color.Blue);
         Ui.Run(() =>
         {
-            var form = Ui.Start();
-            var thumbnail = Open(form, folder);
+            var form = Ui.StartIn(folder, 2);
+            var thumbnail = First(form);
             var seen = Ui.Answer(DialogResult.OK);
             Item(thumbnail, MultiWallResources.WallpaperItem_ContextMenu_MakeDesktop).PerformClick();
             Ui.WaitFor(() => Ui.Get<string>(form, "currentPath") == thumbnail.GetWallpaper().Original, "the current image");
@@ -65,11 +60,11 @@ public class ThumbnailTests
         var folder = Ui.Folder(Color.Red, Color.Blue);
         Ui.Run(() =>
         {
-            var form = Ui.Start();
-            var thumbnail = Open(form, folder);
+            var form = Ui.StartIn(folder, 2);
+            var thumbnail = First(form);
             var seen = Ui.Answer(DialogResult.OK);
             Item(thumbnail, MultiWallResources.WallpaperItem_ContextMenu_Delete).PerformClick();
-            Ui.WaitFor(() => Ui.Get<WallpaperGallery>(form, "wallpaperGallery").GetPaths().Count == 1, "one thumbnail left");
+            Ui.WaitForThumbnails(form, 1);
             Assert.Contains(MultiWallResources.WallpaperItem_Confirm_Delete, seen[0]);
             Assert.False(File.Exists(Path.Combine(folder, "image0.png")));
             Ui.Exit(form);
@@ -82,8 +77,8 @@ public class ThumbnailTests
         var folder = Ui.Folder(Color.Red, Color.Blue);
         Ui.Run(() =>
         {
-            var form = Ui.Start();
-            var thumbnail = Open(form, folder);
+            var form = Ui.StartIn(folder, 2);
+            var thumbnail = First(form);
             var file = thumbnail.GetWallpaper().Original;
             Ui.Draw(file, 80, 60, Color.Green);
             Item(thumbnail, MultiWallResources.WallpaperItem_ContextMenu_Refresh).PerformClick();

@@ -176,6 +176,21 @@ public static class Ui
         return form;
     }
 
+    public static void Type(MainForm form, string path) => ((Control)Get<Sumo.Framework.FileSystemControl>(form, "pathControl")).Text = path;
+
+    public static System.Collections.Generic.List<string> Paths(MainForm form) => Get<WallpaperGallery>(form, "wallpaperGallery").GetPaths();
+
+    public static void WaitForThumbnails(MainForm form, int count) => WaitFor(() => Paths(form).Count == count, count + " thumbnails");
+
+    /// <summary>A new main window showing the folder's thumbnails.</summary>
+    public static MainForm StartIn(string folder, int count)
+    {
+        var form = Start();
+        Type(form, folder);
+        WaitForThumbnails(form, count);
+        return form;
+    }
+
     /// <summary>Ends the program as the tray's exit entry does.</summary>
     public static void Exit(MainForm form)
     {

@@ -114,14 +114,6 @@ public class WallpaperTests
         }
     }
 
-    private static MainForm StartIn(string folder)
-    {
-        var form = Ui.Start();
-        ((Control)Ui.Get<FileSystemControl>(form, "pathControl")).Text = folder;
-        Ui.WaitFor(() => Ui.Get<WallpaperGallery>(form, "wallpaperGallery").GetPaths().Count == Directory.GetFiles(folder).Length, "thumbnails");
-        return form;
-    }
-
     private static void Drop(MainForm form, string path)
     {
         var data = new DataObject(DataFormats.FileDrop, new[] { path });
@@ -134,7 +126,7 @@ public class WallpaperTests
         var folder = Ui.Folder(Color.Red, Color.Green, Color.Blue);
         Ui.Run(() =>
         {
-            var form = StartIn(folder);
+            var form = Ui.StartIn(folder, 3);
             Drop(form, Path.Combine(folder, "image2.png"));
             Ui.Get<Button>(form, "applyButton").PerformClick();
             Ui.WaitFor(() => Desktop.Wallpaper != null && File.Exists(Desktop.Wallpaper), "the wallpaper");
@@ -162,7 +154,7 @@ public class WallpaperTests
         var folder = Ui.Folder(Color.Red);
         Ui.Run(() =>
         {
-            var form = StartIn(folder);
+            var form = Ui.StartIn(folder, 1);
             File.WriteAllText(Path.Combine(folder, "broken.jpg"), "not an image");
             Drop(form, Path.Combine(folder, "broken.jpg"));
             Ui.Get<Button>(form, "applyButton").PerformClick();
@@ -178,7 +170,7 @@ public class WallpaperTests
         var folder = Ui.Folder(Color.Red);
         Ui.Run(() =>
         {
-            var form = StartIn(folder);
+            var form = Ui.StartIn(folder, 1);
             var profile = Ui.Get<Profile>(form, "profile");
             Assert.Equal(WallpaperMode.AutoCropCenter, Ui.Get<FancyEnumDropDownList>(form, "modeDropDown").SelectedEnum);
             Assert.Equal("Auto Crop (Center)", Ui.Get<FancyEnumDropDownList>(form, "modeDropDown").Text);

@@ -138,9 +138,17 @@ public sealed class EnumItem
 
     public object Value { get; private set; }
 
-    public static EnumItem[] For(Type type)
+    /// <summary>Fills the items with the enum's members.</summary>
+    public static void Fill(ComboBox.ObjectCollection items, Type type)
     {
-        return Enum.GetValues(type).Cast<object>().Select(v => new EnumItem(v)).ToArray();
+        items.Clear();
+        items.AddRange(Enum.GetValues(type).Cast<object>().Select(v => new EnumItem(v)).ToArray());
+    }
+
+    /// <summary>The item that holds the value, or null.</summary>
+    public static EnumItem Find(ComboBox.ObjectCollection items, object value)
+    {
+        return items.Cast<EnumItem>().FirstOrDefault(i => i.Value.Equals(value));
     }
 
     public override string ToString()
@@ -162,16 +170,12 @@ public class FancyEnumDropDownList : ComboBox
 
     public event EventHandler SelectedItemChanged;
 
-    public void SetEnum(Type type)
-    {
-        this.Items.Clear();
-        this.Items.AddRange(EnumItem.For(type));
-    }
+    public void SetEnum(Type type) => EnumItem.Fill(this.Items, type);
 
     public object SelectedEnum
     {
         get { return (this.SelectedItem as EnumItem)?.Value; }
-        set { this.SelectedItem = this.Items.Cast<EnumItem>().FirstOrDefault(i => i.Value.Equals(value)); }
+        set { this.SelectedItem = EnumItem.Find(this.Items, value); }
     }
 }
 
@@ -186,15 +190,11 @@ public class FancyEnumToolstripDropDownList : ToolStripComboBox
 
     public event EventHandler SelectedItemChanged;
 
-    public void SetEnum(Type type)
-    {
-        this.Items.Clear();
-        this.Items.AddRange(EnumItem.For(type));
-    }
+    public void SetEnum(Type type) => EnumItem.Fill(this.Items, type);
 
     public object SelectedEnum
     {
         get { return (this.SelectedItem as EnumItem)?.Value; }
-        set { this.SelectedItem = this.Items.Cast<EnumItem>().FirstOrDefault(i => i.Value.Equals(value)); }
+        set { this.SelectedItem = EnumItem.Find(this.Items, value); }
     }
 }

@@ -61,7 +61,7 @@ public static class WallpaperComposer
     /// <summary>
     /// A copy of the image, rotated or flipped, then filtered by the profile.
     /// </summary>
-    public static Bitmap Prepare(Image image, Profile profile)
+    private static Bitmap Prepare(Image image, Profile profile)
     {
         var bitmap = new Bitmap(image.Width, image.Height, PixelFormat.Format32bppArgb);
         using (var graphics = Graphics.FromImage(bitmap))

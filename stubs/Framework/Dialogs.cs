@@ -46,12 +46,12 @@ public class ToolboxHost : Form
         var buttons = new Panel { Dock = DockStyle.Bottom, Height = 30 };
         buttons.Controls.Add(ok);
         buttons.Controls.Add(cancel);
+        this.ClientSize = new System.Drawing.Size(Math.Max(control.Width, 250), control.Height + buttons.Height + 10);
         control.Dock = DockStyle.Fill;
         this.Controls.Add(control);
         this.Controls.Add(buttons);
         this.AcceptButton = ok;
         this.CancelButton = cancel;
-        this.ClientSize = new System.Drawing.Size(Math.Max(control.Width, 250), control.Height + buttons.Height + 10);
     }
 }
 

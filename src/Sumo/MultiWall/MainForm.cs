@@ -933,7 +933,7 @@ public sealed partial class MainForm : Form
         }
         else if (UrlHelper.IsImagePath(files[0]))
         {
-            this.SetCurrent(files[0]);
+            this.OnGalleryPathSelected(this, new DataEventArgs<string>(files[0]));
         }
         else
         {

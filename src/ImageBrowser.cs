@@ -1335,11 +1335,12 @@ public sealed class ImageBrowser : UserControl
                 this.pb.Image = img;
             });
         }
-        this.pb.SizeMode = System.Windows.Forms.PictureBoxSizeMode.Zoom;
-        // The context menu is attached only once a real image is shown; OnStart removes it again.
-        this.pb.ContextMenu = this.menu;
+        // The completion may come on a pool thread, so the picture box is changed on the UI thread.
         this.scope.Begin(delegate()
         {
+            this.pb.SizeMode = System.Windows.Forms.PictureBoxSizeMode.Zoom;
+            // The context menu is attached only once a real image is shown; OnStart removes it again.
+            this.pb.ContextMenu = this.menu;
             this.EnableImg();
         });
         GC.Collect();

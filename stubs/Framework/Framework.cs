@@ -79,11 +79,7 @@ public static class ImageHelper
     public enum AnchorPosition
     {
         Center,
-        TopLeft,
-        Top,
-        Bottom,
-        Left,
-        Right
+        TopLeft
     }
 
     /// <summary>Loads an image, with its EXIF data, from a file or an http(s) address.</summary>
@@ -135,15 +131,8 @@ public static class ImageHelper
         var result = new Bitmap(Math.Max(1, size.Width), Math.Max(1, size.Height));
         float scale = Math.Max((float)size.Width / image.Width, (float)size.Height / image.Height);
         float width = image.Width * scale, height = image.Height * scale;
-        float x = (size.Width - width) / 2, y = (size.Height - height) / 2;
-        switch (anchor)
-        {
-            case AnchorPosition.TopLeft: x = 0; y = 0; break;
-            case AnchorPosition.Top: y = 0; break;
-            case AnchorPosition.Bottom: y = size.Height - height; break;
-            case AnchorPosition.Left: x = 0; break;
-            case AnchorPosition.Right: x = size.Width - width; break;
-        }
+        float x = anchor == AnchorPosition.TopLeft ? 0 : (size.Width - width) / 2;
+        float y = anchor == AnchorPosition.TopLeft ? 0 : (size.Height - height) / 2;
 
         using (var graphics = Graphics.FromImage(result))
         {

@@ -80,6 +80,7 @@ public class GalleryTests
         Ui.Run(() =>
         {
             var form = Ui.Start();
+            var missing = Ui.Get<Profile>(form, "profile").Path;
             var back = Ui.Get<ToolStripButton>(form, "backButton");
             var forward = Ui.Get<ToolStripButton>(form, "forwardButton");
             Ui.Type(form, first);
@@ -91,6 +92,8 @@ public class GalleryTests
             back.PerformClick();
             back.PerformClick();
             Ui.WaitForThumbnails(form, 0);
+            Assert.False(Directory.Exists(missing));
+            Assert.Equal(missing, ((Control)Ui.Get<FileSystemControl>(form, "pathControl")).Text);
             Assert.False(back.Enabled);
             forward.PerformClick();
             Ui.WaitForThumbnails(form, 1);

@@ -24,6 +24,9 @@ public static class Ui
     {
         System.IO.Directory.CreateDirectory(Home);
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Home);
+
+        // A new profile starts in the Pictures folder: here one of the tests' own that is never made.
+        Environment.SetEnvironmentVariable("XDG_PICTURES_DIR", System.IO.Path.Combine(Home, "Pictures"));
         var thread = new Thread(() =>
         {
             SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());

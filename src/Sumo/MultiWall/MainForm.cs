@@ -368,11 +368,12 @@ public sealed partial class MainForm : Form
 
     /// <summary>
     /// Shows the folder in the gallery and keeps it in the profile; remember puts the folder left
-    /// on the Back stack. A folder that does not exist shows no thumbnails and changes nothing else.
+    /// on the Back stack. A chosen folder that does not exist shows no thumbnails and changes nothing
+    /// else; Back and Forward still go to a folder that no longer exists.
     /// </summary>
     private void OpenFolder(string path, bool remember)
     {
-        if (!Sumo.Directory.Exists(path))
+        if (remember && !Sumo.Directory.Exists(path))
         {
             this.wallpaperGallery.LoadFolder(path, this.profile.SearchOption, WallpaperFilterType.Top, SystemInformation.VirtualScreen);
             return;

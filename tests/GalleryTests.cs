@@ -125,6 +125,36 @@ public class GalleryTests
     }
 
     [Fact]
+    public void TypedPathOpensOnReturnAndSkipsASubfolderThatCannotBeRead()
+    {
+        var shown = Ui.Folder(Color.Red);
+        var typed = Ui.Folder(Color.Green);
+        var deep = Ui.Draw(Path.Combine(Directory.CreateDirectory(Path.Combine(typed, "sub")).FullName, "deep.png"), 10, 10, Color.Blue);
+
+        // A subfolder that can't be listed, as root too: the first process's mapped files (as when "/" is searched).
+        System.Diagnostics.Process.Start("ln", "-s /proc/1/map_files " + Path.Combine(typed, "locked")).WaitForExit();
+        Ui.Run(() =>
+        {
+            var form = Ui.StartIn(shown, 1);
+            Ui.Call(Ui.Get<Label>(form, "depthLabel"), "OnDoubleClick", EventArgs.Empty);
+            var box = Ui.All(Ui.Get<FileSystemControl>(form, "pathControl")).OfType<TextBox>().Single();
+            box.Text = string.Empty;
+            foreach (var key in typed)
+            {
+                box.Text += key;
+            }
+
+            Assert.Equal(shown, Ui.Get<Profile>(form, "profile").Path);
+            Ui.Call(box, "OnKeyDown", new KeyEventArgs(Keys.Return));
+            Ui.WaitFor(() => Ui.Paths(form).Contains(deep) && Ui.Paths(form).Contains(Path.Combine(typed, "image0.png")), "the typed folder's images");
+            Ui.Get<ToolStripButton>(form, "backButton").PerformClick();
+            Ui.WaitForThumbnails(form, 1);
+            Assert.Equal(shown, box.Text);
+            Ui.Exit(form);
+        });
+    }
+
+    [Fact]
     public void NewViewPutsTheNewestFileFirst()
     {
         var folder = Ui.Folder(Color.Red, Color.Green);

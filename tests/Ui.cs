@@ -89,8 +89,8 @@ public static class Ui
     }
 
     /// <summary>
-    /// Answers the next dialog that opens: types the text into its first text box, if given, then
-    /// closes it with the result. Returns the texts of the dialogs answered.
+    /// Answers the next dialog that opens: types the text into its first text or file name box, if
+    /// given, then closes it with the result. Returns the texts of the dialogs answered.
     /// </summary>
     public static System.Collections.Generic.List<string> Answer(DialogResult result, string text = null, int count = 1)
     {
@@ -108,13 +108,21 @@ public static class Ui
             // Mono's message box draws its text itself and keeps it in msgbox_text.
             var message = dialog.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(dialog);
             seen.Add(dialog.Text + "|" + message + "|" + string.Join("|", All(dialog).Select(c => c.Text)));
-            var box = All(dialog).OfType<TextBox>().FirstOrDefault();
+            var box = All(dialog).FirstOrDefault(c => c is TextBox || (c as ComboBox)?.DropDownStyle == ComboBoxStyle.DropDown);
             if (text != null && box != null)
             {
                 box.Text = text;
             }
 
-            dialog.DialogResult = result;
+            // The standard file and folder dialogs read their answer when their accept button is clicked.
+            if (result == DialogResult.OK && dialog.AcceptButton != null)
+            {
+                dialog.AcceptButton.PerformClick();
+            }
+            else
+            {
+                dialog.DialogResult = result;
+            }
             if (seen.Count == count)
             {
                 timer.Stop();

@@ -94,18 +94,30 @@ public class FancyIconTextbox : UserControl
     }
 }
 
-/// <summary>A path box with a button that browses for a folder.</summary>
+/// <summary>
+/// A path box with a button that browses for a folder. TextChanged reports a path once it is
+/// chosen: Return or leaving the box, the browse button, or text set from code.
+/// </summary>
 public class FileSystemControl : UserControl
 {
     private readonly TextBox box = new TextBox { Dock = DockStyle.Fill };
     private readonly Button browse = new Button { Dock = DockStyle.Right, Width = 30, Text = "..." };
+    private string reported = string.Empty;
 
     public FileSystemControl()
     {
         this.Height = this.box.Height;
         this.Controls.Add(this.box);
         this.Controls.Add(this.browse);
-        this.box.TextChanged += (s, e) => this.OnTextChanged(e);
+        this.box.Leave += (s, e) => this.Report();
+        this.box.KeyDown += (s, e) =>
+        {
+            if (e.KeyCode == Keys.Return)
+            {
+                e.SuppressKeyPress = true;
+                this.Report();
+            }
+        };
         this.browse.Click += (s, e) =>
         {
             var path = Dialogs.FileSystemDialogs.BrowseFolder(this.Text);
@@ -119,8 +131,25 @@ public class FileSystemControl : UserControl
     [Browsable(true)]
     public override string Text
     {
-        get { return this.box.Text; }
-        set { this.box.Text = value; }
+        get
+        {
+            return this.box.Text;
+        }
+
+        set
+        {
+            this.box.Text = value;
+            this.Report();
+        }
+    }
+
+    private void Report()
+    {
+        if (this.box.Text != this.reported)
+        {
+            this.reported = this.box.Text;
+            this.OnTextChanged(EventArgs.Empty);
+        }
     }
 }
 

@@ -1,32 +1,27 @@
-// Stand-in for the maker's dialogs (namespace Sumo.Framework.Dialogs): plain forms that ask for a
-// path, an interval or a pick order.
+// Stand-in for the maker's dialogs (namespace Sumo.Framework.Dialogs): the standard folder and save
+// dialogs, and plain forms that ask for an interval or a pick order.
 namespace Sumo.Framework.Dialogs;
 
 using System;
-using System.Linq;
 using System.Windows.Forms;
 
 public static class FileSystemDialogs
 {
-    /// <summary>The folder the user chose, or null.</summary>
+    /// <summary>The folder the user chose in the folder browser, opened at start, or null.</summary>
     public static string BrowseFolder(string start)
     {
-        return AskPath("Folder", start);
+        using (var dialog = new FolderBrowserDialog { SelectedPath = start })
+        {
+            return dialog.ShowDialog() == DialogResult.OK ? dialog.SelectedPath : null;
+        }
     }
 
     /// <summary>The file path the user chose, starting at the name in the special folder, or null.</summary>
     public static string SaveAs(Environment.SpecialFolder folder, string name, string filter)
     {
-        var kinds = filter.Split('|').Where((part, i) => i % 2 == 0);
-        return AskPath("Save as " + string.Join(", ", kinds), System.IO.Path.Combine(Environment.GetFolderPath(folder), name ?? string.Empty));
-    }
-
-    private static string AskPath(string title, string start)
-    {
-        var box = new FileSystemControl { Text = start, Width = 400 };
-        using (var host = new ToolboxHost(title, box, false))
+        using (var dialog = new SaveFileDialog { InitialDirectory = Environment.GetFolderPath(folder), FileName = name, Filter = filter })
         {
-            return host.ShowDialog() == DialogResult.OK && box.Text.Length > 0 ? box.Text : null;
+            return dialog.ShowDialog() == DialogResult.OK ? dialog.FileName : null;
         }
     }
 }

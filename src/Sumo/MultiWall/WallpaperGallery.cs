@@ -99,7 +99,7 @@ public sealed partial class WallpaperGallery : UserControl
 
         this.loadThreadStart = () =>
         {
-            var files = new DirectoryInfo(path).GetFiles("*", searchOption).Where(f => UrlHelper.IsImagePath(f.Name));
+            var files = GetFiles(new DirectoryInfo(path), searchOption).Where(f => UrlHelper.IsImagePath(f.Name));
             files = filter == WallpaperFilterType.New
                 ? files.OrderByDescending(f => f.LastWriteTime)
                 : files.OrderBy(f => f.FullName, StringComparer.OrdinalIgnoreCase);
@@ -120,6 +120,27 @@ public sealed partial class WallpaperGallery : UserControl
         };
         this.loadThread = new Thread(this.loadThreadStart) { IsBackground = true };
         this.loadThread.Start();
+    }
+
+    /// <summary>
+    /// The files of the folder, and with AllDirectories those of its subfolders; a folder that can't
+    /// be read gives none, and the others are still read.
+    /// </summary>
+    private static List<FileInfo> GetFiles(DirectoryInfo folder, SearchOption searchOption)
+    {
+        FileInfo[] files;
+        DirectoryInfo[] subfolders;
+        try
+        {
+            files = folder.GetFiles();
+            subfolders = searchOption == SearchOption.AllDirectories ? folder.GetDirectories() : new DirectoryInfo[0];
+        }
+        catch (Exception)
+        {
+            return new List<FileInfo>();
+        }
+
+        return files.Concat(subfolders.SelectMany(f => GetFiles(f, searchOption))).ToList();
     }
 
     /// <summary>

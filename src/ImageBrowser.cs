@@ -983,6 +983,17 @@ public sealed class ImageBrowser : UserControl
         this.timer.Reset();
         this.DoScrape();
     }
+    /// <summary>
+    /// Starts a running cycle's countdown again with the profile's interval; a stopped cycle stays stopped.
+    /// </summary>
+    public void ApplyAutoCycleInterval()
+    {
+        if (this.Profile.AutoCycle)
+        {
+            this.timer.SetInterval(this.Profile.AutoCycleIntervalMinutes * 60);
+            this.timer.Reset();
+        }
+    }
     private void timer_Tick(object sender, Sumo.DataEventArgs<TimeSpan> e)
     {
         // Negative remaining times are skipped so the button never shows a countdown below zero.

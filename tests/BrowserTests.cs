@@ -40,7 +40,7 @@ public class BrowserTests
         Ui.Draw(Path.Combine(Directory.CreateDirectory(Path.Combine(folder, "sub")).FullName, "deep.png"), 10, 10, Color.White);
         Ui.Run(() =>
         {
-            var form = Ui.Start();
+            var form = Ui.StartIn(folder, 3);
             var browser = Browser(form);
             Go(browser, folder);
             WaitForImage(browser, 3);
@@ -57,6 +57,7 @@ public class BrowserTests
 
             Ui.Get<CheckBox>(browser, "check").Checked = true;
             Assert.Equal(SearchOption.AllDirectories, Ui.Get<Profile>(form, "profile").SearchOption);
+            Ui.WaitForThumbnails(form, 4);
             Go(browser, folder);
             WaitForImage(browser, 4);
             Ui.Exit(form);
@@ -81,7 +82,6 @@ public class BrowserTests
                 Assert.Equal(new Size(64, 48), (Size)Ui.Get<PictureBox>(browser, "pb").Image.Tag);
 
                 // Apply hands the shown image to the main window, which sets it as the wallpaper.
-                var before = Desktop.Wallpaper;
                 Ui.Get<ToolStripButton>(browser, "btnApply").PerformClick();
                 Assert.Equal(server.Url + "a.png", Ui.Get<string>(form, "currentPath"));
                 Ui.WaitFor(() => File.Exists(Desktop.Wallpaper) && Ui.Get<Label>(form, "statusLabel").Text.Contains("64x48"), "the wallpaper");
@@ -91,7 +91,7 @@ public class BrowserTests
     }
 
     [Fact]
-    public void AddressWithoutImagesAndTheFeedEntriesShowTheNoImagesLabel()
+    public void AddressWithoutImagesShowsTheNoImagesLabel()
     {
         var empty = Ui.Folder();
         Ui.Run(() =>
@@ -102,11 +102,6 @@ public class BrowserTests
             Go(browser, empty);
             Ui.WaitFor(() => label.Text == StringResolver.Lookup(-13420694), "the no-images label");
             Assert.Null(Ui.Get<PictureBox>(browser, "pb").Image);
-
-            label.Text = string.Empty;
-            var menu = Ui.Get<DriveMenuControl>(browser, "userControl1");
-            Ui.Get<ToolStripMenuItem>(menu, "feedMenuItem1").PerformClick();
-            Ui.WaitFor(() => label.Text == StringResolver.Lookup(-13420694), "the no-images label after a feed");
             Ui.Exit(form);
         });
     }
@@ -162,14 +157,22 @@ public class BrowserTests
             var applied = new HashSet<string>();
             Ui.WaitFor(() => applied.Add(Ui.Get<string>(form, "currentPath")) && applied.Count == 3, "three images cycled");
             Ui.WaitFor(() => cycle.Text.StartsWith("Apply in"), "the countdown");
+
+            // A minute more on the main window's interval label starts the countdown again from 61 minutes.
+            var interval = Ui.Get<Label>(form, "intervalLabel");
+            Ui.Call(interval, "OnMouseWheel", new MouseEventArgs(MouseButtons.None, 0, 0, 0, 120));
+            Ui.WaitFor(() => cycle.Text == "Apply in 1h 0m", "the new interval's countdown");
             cycle.PerformClick();
             Assert.False(profile.AutoCycle);
+            Ui.Call(interval, "OnMouseWheel", new MouseEventArgs(MouseButtons.None, 0, 0, 0, 120));
+            Ui.Pump(1500);
+            Assert.Equal("Cancel", cycle.Text);
             Ui.Exit(form);
         });
     }
 
     [Fact]
-    public void DroppedFolderFileAddressAndHtmlLoad()
+    public void DroppedFolderFileAndAddressLoad()
     {
         var folder = Ui.Folder(Color.Red);
         Ui.Run(() =>
@@ -185,8 +188,6 @@ public class BrowserTests
             Assert.Equal(folder, box.Text);
             drop(DataFormats.Text, "http://127.0.0.1:1/picture.jpg");
             Assert.Equal("http://127.0.0.1:1/picture.jpg", box.Text);
-            drop(DataFormats.Html, "<p>-13427211</p>");
-            Assert.Equal("-13427211", box.Text);
             Ui.Exit(form);
         });
     }

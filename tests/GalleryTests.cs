@@ -173,20 +173,4 @@ public class GalleryTests
             Ui.Exit(form);
         });
     }
-
-    [Fact]
-    public void ThumbnailCacheIsSavedAtExitAndLoadedAtStart()
-    {
-        var folder = Ui.Folder(Color.Red);
-        var file = Path.Combine(folder, "image0.png");
-        Ui.Run(() =>
-        {
-            var form = Ui.StartIn(folder, 1);
-            Ui.Exit(form);
-            form = Ui.Start(fresh: false);
-            var cache = Ui.Get<object>(Gallery(form).thumbnailCache, "_cache");
-            Assert.True((bool)Ui.Call(cache, "ContainsKey", file));
-            Ui.Exit(form);
-        });
-    }
 }

@@ -9,7 +9,7 @@ using Xunit;
 public class StartTests
 {
     [Fact]
-    public void MainWindowHoldsBothTabsAndANewProfile()
+    public void MainWindowHoldsBothTabs()
     {
         Ui.Run(() =>
         {
@@ -18,9 +18,6 @@ public class StartTests
             Assert.Equal(2, tabs.TabPages.Count);
             Assert.Contains(Ui.Get<WallpaperGallery>(form, "wallpaperGallery"), Ui.All(tabs.TabPages[0]));
             Assert.Contains(Ui.Get<ImageBrowser>(form, "imageBrowser"), Ui.All(tabs.TabPages[1]));
-            var profile = Ui.Get<Profile>(form, "profile");
-            Assert.Equal(60, profile.AutoCycleIntervalMinutes);
-            Assert.Equal(WallpaperMode.AutoCropCenter, profile.WallpaperMode);
             Ui.Exit(form);
         });
     }

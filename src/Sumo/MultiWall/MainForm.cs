@@ -676,6 +676,7 @@ public sealed partial class MainForm : Form
     {
         this.profile.AutoCycleIntervalMinutes = Math.Max(1, this.profile.AutoCycleIntervalMinutes + Math.Sign(e.Delta));
         this.RefreshState();
+        this.imageBrowser.ApplyAutoCycleInterval();
     }
 
     private void OnIntervalMouseEnter(object sender, EventArgs e)
@@ -692,6 +693,7 @@ public sealed partial class MainForm : Form
             {
                 this.profile.AutoCycleIntervalMinutes = (int)control.IntervalMinutes;
                 this.RefreshState();
+                this.imageBrowser.ApplyAutoCycleInterval();
             }
         }
     }
@@ -760,10 +762,14 @@ public sealed partial class MainForm : Form
         this.RefreshState();
     }
 
+    /// <summary>
+    /// The browser changed the address or the depth; the gallery shows the depth.
+    /// </summary>
     private void OnBrowserSettingsChanged(object sender, EventArgs e)
     {
         this.WriteProfile(ProfileFile);
         this.RefreshState();
+        this.LoadGallery();
     }
 
     private void OnReloadClick(object sender, EventArgs e)

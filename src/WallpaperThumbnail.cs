@@ -83,8 +83,6 @@ public sealed partial class WallpaperThumbnail : UserControl
         _contextMakeDesktop = this.ContextMenu.MenuItems.Add(MultiWallResources.WallpaperItem_ContextMenu_MakeDesktop);
         _contextMakeDesktop.Click += OnContextApplyClick;
 
-        this.ContextMenu.MenuItems.Add(MultiWallResources.WallpaperItem_ContextMenu_Share);
-
         MenuItem _contextRefresh = this.ContextMenu.MenuItems.Add(MultiWallResources.WallpaperItem_ContextMenu_Refresh);
         _contextRefresh.Click += OnContextRefreshClick;
 
@@ -208,9 +206,11 @@ public sealed partial class WallpaperThumbnail : UserControl
     /// </summary>
     void OnContextSaveAsClick(object sender, EventArgs e)
     {
+        Image temp = null;
+
         try
         {
-            Image temp = Sumo.Framework.ImageHelper.FromAnyPath(this.GetWallpaper().Original);
+            temp = Sumo.Framework.ImageHelper.FromAnyPath(this.GetWallpaper().Original);
             string url = Sumo.Framework.UrlHelper.GetFilename(this.GetWallpaper().Original);
 
             string fileName = FileSystemDialogs.SaveAs(
@@ -224,11 +224,11 @@ public sealed partial class WallpaperThumbnail : UserControl
             }
             if (fileName.ToLower().EndsWith(".png"))
             {
-                temp.Save(fileName);
+                temp.Save(fileName, System.Drawing.Imaging.ImageFormat.Png);
             }
             else if (fileName.ToLower().EndsWith(".jpg"))
             {
-                temp.Save(fileName);
+                temp.Save(fileName, System.Drawing.Imaging.ImageFormat.Jpeg);
             }
             else
             {
@@ -240,6 +240,10 @@ public sealed partial class WallpaperThumbnail : UserControl
         {
             MessageBox.Show(MultiWallResources.WallpaperItem_FailedToSave, MultiWallResources.General_Sumo);
             return;
+        }
+        finally
+        {
+            if (temp != null) temp.Dispose();
         }
 
         MessageBox.Show(MultiWallResources.WallpaperItem_ContextMenu_SaveAs_Success, MultiWallResources.General_Sumo);
@@ -324,7 +328,9 @@ public sealed partial class WallpaperThumbnail : UserControl
 
         Bitmap thumb = Sumo.Framework.ImageHelper.CropAutoFitImage(image, this.Size, ImageHelper.AnchorPosition.TopLeft, this.BackColor);
 
+        Image previous = _thumbnail.Image;
         _thumbnail.Image = thumb;
+        if (previous != null) previous.Dispose();
         RefreshToolTip();
     }
 
@@ -395,6 +401,11 @@ public sealed partial class WallpaperThumbnail : UserControl
         if (disposing && (components != null))
         {
             components.Dispose();
+        }
+        if (disposing)
+        {
+            if (_toolTip != null) _toolTip.Dispose();
+            if (_thumbnail.Image != null) _thumbnail.Image.Dispose();
         }
         base.Dispose(disposing);
     }

@@ -45,6 +45,7 @@ public class ThumbnailTests
         {
             var form = Ui.StartIn(folder, 2);
             var thumbnail = First(form);
+            Assert.Single(thumbnail.ContextMenu.MenuItems.Cast<MenuItem>(), i => i.Text == MultiWallResources.WallpaperItem_ContextMenu_Share);
             var seen = Ui.Answer(DialogResult.OK);
             Item(thumbnail, MultiWallResources.WallpaperItem_ContextMenu_MakeDesktop).PerformClick();
             Ui.WaitFor(() => Ui.Get<string>(form, "currentPath") == thumbnail.GetWallpaper().Original, "the current image");

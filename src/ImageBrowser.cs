@@ -225,6 +225,14 @@ public sealed class ImageBrowser : UserControl
         {
             components.Dispose();
         }
+        if (disposing)
+        {
+            this.timer.RefreshingStop();
+            if (this.timer2 != null) this.timer2.RefreshingStop();
+            if (this.work != null) this.work.CancelAsync();
+            this.BigFont.Dispose();
+            this.SmallFont.Dispose();
+        }
         base.Dispose(disposing);
     }
 
@@ -755,11 +763,11 @@ public sealed class ImageBrowser : UserControl
             // saves nothing.
             if (path.ToLower().EndsWith(".jpg"))
             {
-                img.Save(path);
+                img.Save(path, System.Drawing.Imaging.ImageFormat.Jpeg);
             }
             else if (path.ToLower().EndsWith(".png"))
             {
-                img.Save(path);
+                img.Save(path, System.Drawing.Imaging.ImageFormat.Png);
             }
             else
             {
@@ -1358,7 +1366,11 @@ public sealed class ImageBrowser : UserControl
     }
     private void work_DoWork(object sender, DoWorkEventArgs e)
     {
-        if (e.Cancel) return;
+        if (((BackgroundWorker)sender).CancellationPending)
+        {
+            e.Cancel = true;
+            return;
+        }
 
         KeyValuePair<String, Image> ret = new KeyValuePair<String, Image>();
         String url = UrlResolver.GetFirst<string>(this.urls);

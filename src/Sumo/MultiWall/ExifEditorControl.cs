@@ -104,6 +104,11 @@ public sealed partial class ExifEditorControl : UserControl
             this.components.Dispose();
         }
 
+        if (disposing && (this.previewPictureBox.Image != null))
+        {
+            this.previewPictureBox.Image.Dispose();
+        }
+
         base.Dispose(disposing);
     }
 

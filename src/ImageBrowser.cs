@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Forms;
 using System.ComponentModel;
 using System.Threading;
@@ -729,7 +730,7 @@ public sealed class ImageBrowser : UserControl
     private void Download(object sender, EventArgs e)
     {
         // Needs both a shown image and a current url; otherwise this does nothing.
-        if (this.pb.Image == null || String.IsNullOrEmpty(UrlResolver.GetFirst<string>(this.urls)))
+        if (this.pb.Image == null || String.IsNullOrEmpty(this.urls.FirstOrDefault()))
             return;
 
         Image img = null;
@@ -737,7 +738,7 @@ public sealed class ImageBrowser : UserControl
         try
         {
             //Get name of url
-            String name = UrlResolver.GetFirst<string>(this.urls);
+            String name = this.urls.FirstOrDefault();
 
             //Look for a local copy
             String hash = Sumo.StringExtensions.ToMd5Hash(name);
@@ -751,7 +752,7 @@ public sealed class ImageBrowser : UserControl
             img = ImageHelper.FromAnyPath(name);
 
             //Get file name
-            String img_name = UrlHelper.GetFilename(UrlResolver.GetFirst<string>(this.urls));
+            String img_name = UrlHelper.GetFilename(this.urls.FirstOrDefault());
 
             //Ask to download file
             String path = FileSystemDialogs.SaveAs(Environment.SpecialFolder.Desktop, img_name, "JPG (*.jpg)|*.jpg|PNG (*.png)|*.png");
@@ -793,19 +794,19 @@ public sealed class ImageBrowser : UserControl
     }
     private void ShowLocation(object sender, EventArgs e)
     {
-        if (this.pb.Image == null || String.IsNullOrEmpty(UrlResolver.GetFirst<string>(this.urls)))
+        if (this.pb.Image == null || String.IsNullOrEmpty(this.urls.FirstOrDefault()))
             return;
 
         // A local file opens in Explorer. Otherwise only an absolute http or https address is
         // passed to Process.Start, so other schemes are never launched.
-        if (Sumo.File.Exists(UrlResolver.GetFirst<string>(this.urls)))
+        if (Sumo.File.Exists(this.urls.FirstOrDefault()))
         {
-            Sumo.File.ExplorerOpenFile(UrlResolver.GetFirst<string>(this.urls));
+            Sumo.File.ExplorerOpenFile(this.urls.FirstOrDefault());
         }
         else
         {
             Uri location;
-            if (Uri.TryCreate(UrlResolver.GetFirst<string>(this.urls), UriKind.Absolute, out location)
+            if (Uri.TryCreate(this.urls.FirstOrDefault(), UriKind.Absolute, out location)
                 && (location.Scheme == Uri.UriSchemeHttp || location.Scheme == Uri.UriSchemeHttps))
             {
                 System.Diagnostics.Process.Start(location.AbsoluteUri);
@@ -818,7 +819,7 @@ public sealed class ImageBrowser : UserControl
         this.scr.Stop();
         this.btnStop.Enabled = false;
         this.lblUrl.Text = string.Empty;
-        if (String.IsNullOrEmpty(UrlResolver.GetFirst<string>(this.urls)))
+        if (String.IsNullOrEmpty(this.urls.FirstOrDefault()))
         {
             this.pb.Image = null;
         }
@@ -1044,12 +1045,12 @@ public sealed class ImageBrowser : UserControl
     }
     private void ApplyWallpaper()
     {
-        if (String.IsNullOrEmpty(UrlResolver.GetFirst<string>(this.urls)))
+        if (String.IsNullOrEmpty(this.urls.FirstOrDefault()))
             return;
         Sumo.Event.OnEventHandler(this.ImageLoading, this);
         this.BeginLoad();
         // BeginLoad does not clear urls, so Applied still receives the url that was on screen.
-        Sumo.Event.OnEventHandler<string>(this.Applied, this, UrlResolver.GetFirst<string>(this.urls));
+        Sumo.Event.OnEventHandler<string>(this.Applied, this, this.urls.FirstOrDefault());
     }
 
     /// <summary>
@@ -1066,7 +1067,7 @@ public sealed class ImageBrowser : UserControl
     }
     private void pb_Paint(object sender, System.Windows.Forms.PaintEventArgs e)
     {
-        if (String.IsNullOrEmpty(UrlResolver.GetFirst<string>(this.urls))) return;
+        if (String.IsNullOrEmpty(this.urls.FirstOrDefault())) return;
         if (this.lstImages.Count == 0) return;
         if (this.pb.Image == null) return;
 
@@ -1085,7 +1086,7 @@ public sealed class ImageBrowser : UserControl
             bar = String.Format("{0}x{1} ", size.Width, size.Height);
         }
 
-        String status = String.Format("Image resolution {0}{1} from {2}", bar, progress, UrlResolver.GetFirst<string>(this.urls));
+        String status = String.Format("Image resolution {0}{1} from {2}", bar, progress, this.urls.FirstOrDefault());
         SizeF sz = e.Graphics.MeasureString(status, SmallFont);
         // Bottom-aligned: clip height minus the text height.
         PointF pt2 = new PointF(0, e.Graphics.ClipBounds.Height - sz.Height);
@@ -1279,12 +1280,12 @@ public sealed class ImageBrowser : UserControl
         lock (this.timer2)
         {
             // urls becomes a new one-element list holding the page's url, which the worker and the
-            // paint code read through GetFirst.
+            // paint code read through FirstOrDefault.
             this.SetUrls(new List<String>());
             this.urls.Add(url);
             this.proImage.RaiseStatus(StringResolver.Lookup(-13421414), new object[0]);
             this.proImage.RaiseProgress(0);
-            Image temp = this.cache.GetImage(UrlResolver.GetFirst<string>(this.urls));
+            Image temp = this.cache.GetImage(this.urls.FirstOrDefault());
             Image img = temp.Clone() as Image;
             // Tag is copied by hand because pb_Paint reads it as the image Size.
             img.Tag = temp.Tag;
@@ -1342,7 +1343,7 @@ public sealed class ImageBrowser : UserControl
         if (String.IsNullOrEmpty(ret.Key)) return;
         // Drops a result whose url, compared case-insensitively, is no longer the current one,
         // such as a load that finished after the user paged on.
-        if (String.Compare(ret.Key, UrlResolver.GetFirst<string>(this.urls), true) != 0) return;
+        if (String.Compare(ret.Key, this.urls.FirstOrDefault(), true) != 0) return;
 
         Image img = ret.Value.Clone() as Image;
         // Tag is copied by hand because pb_Paint reads it as the image Size.
@@ -1373,7 +1374,7 @@ public sealed class ImageBrowser : UserControl
         }
 
         KeyValuePair<String, Image> ret = new KeyValuePair<String, Image>();
-        String url = UrlResolver.GetFirst<string>(this.urls);
+        String url = this.urls.FirstOrDefault();
         String name = url;
         // Leaves e.Result null, which the completed handler ignores.
         if (String.IsNullOrEmpty(name)) return;
@@ -1461,7 +1462,7 @@ public sealed class ImageBrowser : UserControl
             this.lblUrl.Text = String.Empty;
         }
         // The picture is cleared only when the scrape produced no current url.
-        if (String.IsNullOrEmpty(UrlResolver.GetFirst<string>(this.urls)))
+        if (String.IsNullOrEmpty(this.urls.FirstOrDefault()))
         {
             this.pb.Image = null;
         }

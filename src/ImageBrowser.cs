@@ -51,7 +51,7 @@ public sealed class ImageBrowser : UserControl
     private Panel panel2;
     private Panel panel3;
     private FancyToolStrip fancyToolStrip1;
-    private ToolStripButton btnCopy;
+    private ToolStripButton btnReload;
     private Panel panel4;
     private Button btnBack;
     private Button btnNext;
@@ -60,7 +60,7 @@ public sealed class ImageBrowser : UserControl
     private FancyIconTextbox txt;
     private PictureBox pb;
     private FancyToolStrip fancyToolStrip2;
-    private ToolStripButton btnDownload;
+    private ToolStripButton btnAutoCycle;
     private ToolStripButton btnApply;
     private ToolStripButton btnStop;
     private DriveMenuControl userControl1;
@@ -113,22 +113,22 @@ public sealed class ImageBrowser : UserControl
         this.proImage.StatusChanged += this.proImage_StatusChanged;
         this.pb.Paint += this.pb_Paint;
         this.btnApply.Click += this.btnApply_Click;
-        this.btnDownload.Click += this.btnDownload_Click;
+        this.btnAutoCycle.Click += this.btnAutoCycle_Click;
         this.btnStop.Click += this.btnStop_Click;
-        this.btnCopy.Click += this.btnCopy_Click;
+        this.btnReload.Click += this.btnReload_Click;
         this.btnBack.Click += this.btnBack_Click;
         this.btnNext.Click += this.btnNext_Click;
         // Pressing Return in the address box runs the same path as the Go handler.
         this.txt.ReturnPressed += this.btnGo_Click;
         this.pb.MouseWheel += this.pb_MouseWheel;
         // Any mouse movement over the box focuses it so wheel events reach pb_MouseWheel.
-        this.pb.MouseMove += this.pb_MouseEnter;
+        this.pb.MouseMove += this.pb_MouseMove;
 
         //Initial interface state
         this.btnBack.Enabled = false;
         this.btnNext.Enabled = false;
         this.btnApply.Enabled = false;
-        this.btnDownload.Enabled = false;
+        this.btnAutoCycle.Enabled = false;
         this.btnStop.Enabled = false;
 
         //Context Menu
@@ -141,7 +141,7 @@ public sealed class ImageBrowser : UserControl
         item3.Click += this.Download;
 
         //Folder menu
-        this.userControl1.AddDirectorySelectHandler(new EventHandler<Sumo.DataEventArgs<string>>(this.frmFind));
+        this.userControl1.AddDirectorySelectHandler(new EventHandler<Sumo.DataEventArgs<string>>(this.userControl1_DirectorySelect));
         this.userControl1.AddFolderSelectedHandler(new EventHandler(this.OpenSaveFolder));
 
         //Timer for autocycling
@@ -254,11 +254,11 @@ public sealed class ImageBrowser : UserControl
 		this.panel3 = new System.Windows.Forms.Panel();
 		this.fancyToolStrip1 = new FancyToolStrip();
 		this.btnStop = new System.Windows.Forms.ToolStripButton();
-		this.btnCopy = new System.Windows.Forms.ToolStripButton();
+		this.btnReload = new System.Windows.Forms.ToolStripButton();
 		this.panel4 = new System.Windows.Forms.Panel();
 		this.fancyToolStrip2 = new FancyToolStrip();
 		this.btnApply = new System.Windows.Forms.ToolStripButton();
-		this.btnDownload = new System.Windows.Forms.ToolStripButton();
+		this.btnAutoCycle = new System.Windows.Forms.ToolStripButton();
 		this.btnNext = new System.Windows.Forms.Button();
 		this.btnBack = new System.Windows.Forms.Button();
 		this.pb = new System.Windows.Forms.PictureBox();
@@ -343,7 +343,7 @@ public sealed class ImageBrowser : UserControl
 		this.fancyToolStrip1.GripStyle = System.Windows.Forms.ToolStripGripStyle.Hidden;
 		this.fancyToolStrip1.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
 								this.btnStop,
-								this.btnCopy});
+								this.btnReload});
 		this.fancyToolStrip1.Location = new System.Drawing.Point(0, 5);
 		this.fancyToolStrip1.Name = "fancyToolStrip1";
 		this.fancyToolStrip1.OverrideRenderer = true;
@@ -366,18 +366,18 @@ public sealed class ImageBrowser : UserControl
 		this.btnStop.Size = new System.Drawing.Size(28, 34);
 		this.btnStop.Text = "Skip the current url and eliminate it from the list of urls.";
 		// 
-		// btnCopy
+		// btnReload
 		// 
-		this.btnCopy.Alignment = System.Windows.Forms.ToolStripItemAlignment.Right;
-		this.btnCopy.BackColor = System.Drawing.Color.Transparent;
-		this.btnCopy.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Image;
-		this.btnCopy.Image = IconResources.bookmark_all_tabs;
-		this.btnCopy.ImageScaling = System.Windows.Forms.ToolStripItemImageScaling.None;
-		this.btnCopy.ImageTransparentColor = System.Drawing.Color.Magenta;
-		this.btnCopy.Name = "btnCopy";
-		this.btnCopy.Overflow = System.Windows.Forms.ToolStripItemOverflow.Never;
-		this.btnCopy.Size = new System.Drawing.Size(28, 34);
-		this.btnCopy.Text = "Save this image in your wallpaper directory";
+		this.btnReload.Alignment = System.Windows.Forms.ToolStripItemAlignment.Right;
+		this.btnReload.BackColor = System.Drawing.Color.Transparent;
+		this.btnReload.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Image;
+		this.btnReload.Image = IconResources.bookmark_all_tabs;
+		this.btnReload.ImageScaling = System.Windows.Forms.ToolStripItemImageScaling.None;
+		this.btnReload.ImageTransparentColor = System.Drawing.Color.Magenta;
+		this.btnReload.Name = "btnReload";
+		this.btnReload.Overflow = System.Windows.Forms.ToolStripItemOverflow.Never;
+		this.btnReload.Size = new System.Drawing.Size(28, 34);
+		this.btnReload.Text = "Save this image in your wallpaper directory";
 		// 
 		// panel4
 		// 
@@ -402,7 +402,7 @@ public sealed class ImageBrowser : UserControl
 		this.fancyToolStrip2.GripStyle = System.Windows.Forms.ToolStripGripStyle.Hidden;
 		this.fancyToolStrip2.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
 								this.btnApply,
-								this.btnDownload});
+								this.btnAutoCycle});
 		this.fancyToolStrip2.Location = new System.Drawing.Point(106, 610);
 		this.fancyToolStrip2.Name = "fancyToolStrip2";
 		this.fancyToolStrip2.OverrideRenderer = true;
@@ -425,20 +425,20 @@ public sealed class ImageBrowser : UserControl
 		this.btnApply.Text = "Apply Wallpaper";
 		this.btnApply.ToolTipText = "Go back to previous url";
 		// 
-		// btnDownload
+		// btnAutoCycle
 		// 
-		this.btnDownload.AutoSize = false;
-		this.btnDownload.AutoToolTip = false;
-		this.btnDownload.BackColor = System.Drawing.SystemColors.Control;
-		this.btnDownload.Image = IconResources.stop;
-		this.btnDownload.ImageAlign = System.Drawing.ContentAlignment.MiddleRight;
-		this.btnDownload.ImageScaling = System.Windows.Forms.ToolStripItemImageScaling.None;
-		this.btnDownload.ImageTransparentColor = System.Drawing.Color.Magenta;
-		this.btnDownload.Margin = new System.Windows.Forms.Padding(50, 1, 0, 2);
-		this.btnDownload.Name = "btnDownload";
-		this.btnDownload.Size = new System.Drawing.Size(300, 40);
-		this.btnDownload.Text = "Cancel";
-		this.btnDownload.ToolTipText = "Stop trying to find an image";
+		this.btnAutoCycle.AutoSize = false;
+		this.btnAutoCycle.AutoToolTip = false;
+		this.btnAutoCycle.BackColor = System.Drawing.SystemColors.Control;
+		this.btnAutoCycle.Image = IconResources.stop;
+		this.btnAutoCycle.ImageAlign = System.Drawing.ContentAlignment.MiddleRight;
+		this.btnAutoCycle.ImageScaling = System.Windows.Forms.ToolStripItemImageScaling.None;
+		this.btnAutoCycle.ImageTransparentColor = System.Drawing.Color.Magenta;
+		this.btnAutoCycle.Margin = new System.Windows.Forms.Padding(50, 1, 0, 2);
+		this.btnAutoCycle.Name = "btnAutoCycle";
+		this.btnAutoCycle.Size = new System.Drawing.Size(300, 40);
+		this.btnAutoCycle.Text = "Cancel";
+		this.btnAutoCycle.ToolTipText = "Stop trying to find an image";
 		// 
 		// btnNext
 		// 
@@ -551,7 +551,7 @@ public sealed class ImageBrowser : UserControl
     /// <summary>
     /// Adds a handler that is called when automatic cycling starts.
     /// </summary>
-	public void AddAutoCycleStarted(EventHandler DisposableEvent)
+	public void AddAutoCycleStarted(EventHandler value)
 	{
 		// Lock-free add: combine with the current list and swap it in only if the field still
 		// holds that list. If another thread changed it in between, retry with the newer list so
@@ -560,7 +560,7 @@ public sealed class ImageBrowser : UserControl
 		EventHandler original;
 		for (; ; )
 		{
-			original = handler; EventHandler combined = (EventHandler)Delegate.Combine(original, DisposableEvent);
+			original = handler; EventHandler combined = (EventHandler)Delegate.Combine(original, value);
 		handler = Interlocked.CompareExchange(ref this.AutoCycleStarted, combined, original);
 			if ((object)handler == (object)original) break;
 		}
@@ -568,13 +568,13 @@ public sealed class ImageBrowser : UserControl
     /// <summary>
     /// Removes a handler that is called when automatic cycling starts.
     /// </summary>
-	public void RemoveAutoCycleStarted(EventHandler DisposableEvent)
+	public void RemoveAutoCycleStarted(EventHandler value)
 	{
 		EventHandler handler = this.AutoCycleStarted;
 		EventHandler original;
 		for (; ; )
 		{
-		original = handler; EventHandler combined = (EventHandler)Delegate.Remove(original, DisposableEvent);
+		original = handler; EventHandler combined = (EventHandler)Delegate.Remove(original, value);
 		handler = Interlocked.CompareExchange(ref this.AutoCycleStarted, combined, original);
 			if ((object)handler == (object)original) break;
 		}
@@ -582,13 +582,13 @@ public sealed class ImageBrowser : UserControl
     /// <summary>
     /// Adds a handler that is called when the settings change.
     /// </summary>
-	public void AddSettingsChanged(EventHandler DisposableEvent)
+	public void AddSettingsChanged(EventHandler value)
 	{
 		EventHandler handler = this.SettingsChanged;
 		EventHandler original;
 		for (; ; )
 		{
-			original = handler; EventHandler combined = (EventHandler)Delegate.Combine(original, DisposableEvent);
+			original = handler; EventHandler combined = (EventHandler)Delegate.Combine(original, value);
 		handler = Interlocked.CompareExchange(ref this.SettingsChanged, combined, original);
 			if ((object)handler == (object)original) break;
 		}
@@ -596,13 +596,13 @@ public sealed class ImageBrowser : UserControl
     /// <summary>
     /// Removes a handler that is called when the settings change.
     /// </summary>
-	public void RemoveSettingsChanged(EventHandler DisposableEvent)
+	public void RemoveSettingsChanged(EventHandler value)
 	{
 		EventHandler handler = this.SettingsChanged;
 		EventHandler original;
 		for (; ; )
 		{
-			original = handler; EventHandler combined = (EventHandler)Delegate.Remove(original, DisposableEvent);
+			original = handler; EventHandler combined = (EventHandler)Delegate.Remove(original, value);
 		handler = Interlocked.CompareExchange(ref this.SettingsChanged, combined, original);
 			if ((object)handler == (object)original) break;
 		}
@@ -610,13 +610,13 @@ public sealed class ImageBrowser : UserControl
     /// <summary>
     /// Adds a handler that is called before an image is applied.
     /// </summary>
-	public void AddImageLoading(EventHandler DisposableEvent)
+	public void AddImageLoading(EventHandler value)
 	{
 		EventHandler handler = this.ImageLoading;
 		EventHandler original;
 		for (; ; )
 		{
-			original = handler; EventHandler combined = (EventHandler)Delegate.Combine(original, DisposableEvent);
+			original = handler; EventHandler combined = (EventHandler)Delegate.Combine(original, value);
 		handler = Interlocked.CompareExchange(ref this.ImageLoading, combined, original);
 			if ((object)handler == (object)original) break;
 		}
@@ -624,13 +624,13 @@ public sealed class ImageBrowser : UserControl
     /// <summary>
     /// Removes a handler that is called before an image is applied.
     /// </summary>
-	public void RemoveImageLoading(EventHandler DisposableEvent)
+	public void RemoveImageLoading(EventHandler value)
 	{
 		EventHandler handler = this.ImageLoading;
 		EventHandler original;
 		for (; ; )
 		{
-			original = handler; EventHandler combined = (EventHandler)Delegate.Remove(original, DisposableEvent);
+			original = handler; EventHandler combined = (EventHandler)Delegate.Remove(original, value);
 		handler = Interlocked.CompareExchange(ref this.ImageLoading, combined, original);
 			if ((object)handler == (object)original) break;
 		}
@@ -638,13 +638,13 @@ public sealed class ImageBrowser : UserControl
     /// <summary>
     /// Adds a handler for a changed url list.
     /// </summary>
-	public void AddUrlsChanged(EventHandler<Sumo.DataEventArgs<List<String>>> DisposableEvent)
+	public void AddUrlsChanged(EventHandler<Sumo.DataEventArgs<List<String>>> value)
 	{
 		EventHandler<Sumo.DataEventArgs<List<String>>> handler = this.UrlsChanged;
 		EventHandler<Sumo.DataEventArgs<List<String>>> original;
 		for (; ; )
 		{
-			original = handler; EventHandler<Sumo.DataEventArgs<List<String>>> combined = (EventHandler<Sumo.DataEventArgs<List<String>>>)Delegate.Combine(original, DisposableEvent);
+			original = handler; EventHandler<Sumo.DataEventArgs<List<String>>> combined = (EventHandler<Sumo.DataEventArgs<List<String>>>)Delegate.Combine(original, value);
 		handler = Interlocked.CompareExchange(ref this.UrlsChanged, combined, original);
 			if ((object)handler == (object)original) break;
 		}
@@ -652,13 +652,13 @@ public sealed class ImageBrowser : UserControl
     /// <summary>
     /// Removes a handler for a changed url list.
     /// </summary>
-	public void RemoveUrlsChanged(EventHandler<Sumo.DataEventArgs<List<String>>> DisposableEvent)
+	public void RemoveUrlsChanged(EventHandler<Sumo.DataEventArgs<List<String>>> value)
 	{
 		EventHandler<Sumo.DataEventArgs<List<String>>> handler = this.UrlsChanged;
 		EventHandler<Sumo.DataEventArgs<List<String>>> original;
 		for (; ; )
 		{
-			original = handler; EventHandler<Sumo.DataEventArgs<List<String>>> combined = (EventHandler<Sumo.DataEventArgs<List<String>>>)Delegate.Remove(original, DisposableEvent);
+			original = handler; EventHandler<Sumo.DataEventArgs<List<String>>> combined = (EventHandler<Sumo.DataEventArgs<List<String>>>)Delegate.Remove(original, value);
 		handler = Interlocked.CompareExchange(ref this.UrlsChanged, combined, original);
 			if ((object)handler == (object)original) break;
 		}
@@ -666,13 +666,13 @@ public sealed class ImageBrowser : UserControl
     /// <summary>
     /// Adds a handler that receives the url of an applied image.
     /// </summary>
-	public void AddCurrentUrlChanged(EventHandler<Sumo.DataEventArgs<String>> DisposableEvent)
+	public void AddCurrentUrlChanged(EventHandler<Sumo.DataEventArgs<String>> value)
 	{
 		EventHandler<Sumo.DataEventArgs<String>> handler = this.Applied;
 		EventHandler<Sumo.DataEventArgs<String>> original;
 		for (; ; )
 		{
-			original = handler; EventHandler<Sumo.DataEventArgs<String>> combined = (EventHandler<Sumo.DataEventArgs<String>>)Delegate.Combine(original, DisposableEvent);
+			original = handler; EventHandler<Sumo.DataEventArgs<String>> combined = (EventHandler<Sumo.DataEventArgs<String>>)Delegate.Combine(original, value);
 		handler = Interlocked.CompareExchange(ref this.Applied, combined, original);
 			if ((object)handler == (object)original) break;
 		}
@@ -680,13 +680,13 @@ public sealed class ImageBrowser : UserControl
     /// <summary>
     /// Removes a handler that receives the url of an applied image.
     /// </summary>
-	public void RemoveCurrentUrlChanged(EventHandler<Sumo.DataEventArgs<String>> DisposableEvent)
+	public void RemoveCurrentUrlChanged(EventHandler<Sumo.DataEventArgs<String>> value)
 	{
 		EventHandler<Sumo.DataEventArgs<String>> handler = this.Applied;
 		EventHandler<Sumo.DataEventArgs<String>> original;
 		for (; ; )
 		{
-			original = handler; EventHandler<Sumo.DataEventArgs<String>> combined = (EventHandler<Sumo.DataEventArgs<String>>)Delegate.Remove(original, DisposableEvent);
+			original = handler; EventHandler<Sumo.DataEventArgs<String>> combined = (EventHandler<Sumo.DataEventArgs<String>>)Delegate.Remove(original, value);
 		handler = Interlocked.CompareExchange(ref this.Applied, combined, original);
 			if ((object)handler == (object)original) break;
 		}
@@ -712,7 +712,7 @@ public sealed class ImageBrowser : UserControl
         this.pb.Invalidate();
     }
 
-    private void frmFind(object sender, Sumo.DataEventArgs<string> e)
+    private void userControl1_DirectorySelect(object sender, Sumo.DataEventArgs<string> e)
     {
         this.txt.Text = e.Data;
         this.DoScrape();
@@ -829,11 +829,11 @@ public sealed class ImageBrowser : UserControl
     /// <summary>
     /// Loads a new profile
     /// </summary>
-    /// <param name="pxy"></param>
-    public void ApplyProfile(Sumo.MultiWall.Profile pxy)
+    /// <param name="profile"></param>
+    public void ApplyProfile(Sumo.MultiWall.Profile profile)
     {
-        this.Profile = pxy;
-        this.txt.Text = pxy.AutoCycleUrl;
+        this.Profile = profile;
+        this.txt.Text = profile.AutoCycleUrl;
     }
 
     //Private Methods
@@ -929,7 +929,7 @@ public sealed class ImageBrowser : UserControl
         }
     }
 
-    private void btnDownload_Click(object sender, EventArgs e)
+    private void btnAutoCycle_Click(object sender, EventArgs e)
     {
         // The same button starts cycling and, while cycling, stops it.
         if (this.Profile.AutoCycle)
@@ -941,25 +941,21 @@ public sealed class ImageBrowser : UserControl
         //Configure interval control
         IntervalControl control = new IntervalControl(this.Profile.AutoCycleIntervalMinutes);
         ToolboxHost frm = new ToolboxHost(StringResolver.Lookup(-13421512), control, false);
-        DialogResult dr = frm.ShowDialog();
-        if (dr != DialogResult.OK) return;
+        if (frm.ShowDialog() != DialogResult.OK) return;
 
         //Set cycle length
-        int nuMin = (int)control.IntervalMinutes;
         // The interval is stored before the second dialog. Cancelling that dialog keeps the new
         // interval but leaves cycling off.
-        this.Profile.AutoCycleIntervalMinutes = nuMin;
+        this.Profile.AutoCycleIntervalMinutes = (int)control.IntervalMinutes;
 
         //Set cycle method
         if (Sumo.Directory.Exists(this.GetCurrentUrl()))
         {
             PickAlgorithmControl control2 = new PickAlgorithmControl(this.Profile.PickAlgorithm);
             ToolboxHost frm2 = new ToolboxHost(StringResolver.Lookup(-13421551), control2, false);
-            DialogResult dr2 = frm2.ShowDialog();
-            if (dr2 != DialogResult.OK) return;
+            if (frm2.ShowDialog() != DialogResult.OK) return;
 
-            PickAlgorithmControl.PickAlgorithmEnum alg = control2.PickAlgorithm;
-            this.Profile.PickAlgorithm = alg;
+            this.Profile.PickAlgorithm = control2.PickAlgorithm;
         }
 
         //Start timer
@@ -978,15 +974,15 @@ public sealed class ImageBrowser : UserControl
     {
         this.timer.RefreshingStop();
         this.Profile.AutoCycle = false;
-        this.btnDownload.Text = "Cancel";
+        this.btnAutoCycle.Text = "Cancel";
     }
     /// <summary>
     /// Starts the automatic wallpaper loading
     /// </summary>
     public void StartAutoCycle()
     {
-        this.btnDownload.Text = StringResolver.Lookup(-13421325);
-        this.btnDownload.Enabled = true;
+        this.btnAutoCycle.Text = StringResolver.Lookup(-13421325);
+        this.btnAutoCycle.Enabled = true;
         // Interval in seconds; for example, 15 minutes gives 900.
         this.timer.SetInterval(this.Profile.AutoCycleIntervalMinutes * 60);
         this.timer.Reset();
@@ -1007,9 +1003,9 @@ public sealed class ImageBrowser : UserControl
     {
         // Negative remaining times are skipped so the button never shows a countdown below zero.
         if (e.Data.TotalSeconds < 0) return;
-        if (this.btnDownload.Enabled)
+        if (this.btnAutoCycle.Enabled)
         {
-            this.btnDownload.Text = String.Format("Apply in {0}", Sumo.DateTimeExtensions.ToShortFriendlyString(e.Data));
+            this.btnAutoCycle.Text = String.Format("Apply in {0}", Sumo.DateTimeExtensions.ToShortFriendlyString(e.Data));
         }
     }
 
@@ -1018,7 +1014,7 @@ public sealed class ImageBrowser : UserControl
         this.DoScrape();
     }
 
-    private void pb_MouseEnter(object sender, System.Windows.Forms.MouseEventArgs e)
+    private void pb_MouseMove(object sender, System.Windows.Forms.MouseEventArgs e)
     {
         this.pb.Focus();
     }
@@ -1128,7 +1124,7 @@ public sealed class ImageBrowser : UserControl
             this.index = this.lstImages.Count - 1;
         else
             this.index++;
-        // Past the end, index stays out of range and nothing loads; _EnableBtns then disables
+        // Past the end, index stays out of range and nothing loads; EnableImageBtns then disables
         // Next.
         if (this.index >= this.lstImages.Count)
         {
@@ -1167,11 +1163,11 @@ public sealed class ImageBrowser : UserControl
     {
         this.scope.Begin(delegate()
         {
-            this._EnableBtns();
+            this.EnableImageBtns();
         });
     }
 
-    private void btnCopy_Click(object sender, EventArgs e)
+    private void btnReload_Click(object sender, EventArgs e)
     {
         this.Profile.AutoCycleUrl = this.txt.Text;
         Sumo.Event.OnEventHandler(this.SettingsChanged, this);
@@ -1187,22 +1183,22 @@ public sealed class ImageBrowser : UserControl
         this.timer.RefreshingStop();
         this.scope.Begin(delegate()
         {
-            this.btnCopy.Enabled = false;
+            this.btnReload.Enabled = false;
         });
         this.BeginLoad();
 
         bool loading = true;
         // Number of images to gather before loading starts: one, or one per monitor in individual
         // mode. With 3 monitors, the worker starts on the third find.
-        int count1 = 1;
+        int needed = 1;
         if (this.Profile.IndividualMode)
         {
-            count1 = this._monitors.Length;
+            needed = this._monitors.Length;
         }
         // urls must already hold a list. It is cleared in place, not replaced.
         this.urls.Clear();
         // Called for each image found. Every find extends the paging list, but only the first
-        // count1 finds go into urls. The worker starts once that count is reached; after that,
+        // needed finds go into urls. The worker starts once that count is reached; after that,
         // finds only extend the paging list.
         System.Action<string> another = new System.Action<string>(delegate(string found)
         {
@@ -1215,7 +1211,7 @@ public sealed class ImageBrowser : UserControl
             lock (this.urls)
             {
                 this.urls.Add(found);
-                if (this.urls.Count < count1)
+                if (this.urls.Count < needed)
                     return;
                 loading = false;
             }
@@ -1230,7 +1226,7 @@ public sealed class ImageBrowser : UserControl
             {
                 this.ShowResult();
                 // Finds after the first one extend the list, so paging is enabled anew once all are in.
-                this._EnableBtns();
+                this.EnableImageBtns();
                 // DoScrape stopped the cycle's timer; the next interval starts once this scrape is done.
                 if (this.Profile.AutoCycle)
                     this.timer.Reset();
@@ -1251,7 +1247,7 @@ public sealed class ImageBrowser : UserControl
         this.SetCurrentUrl(this.txt.Text);
 
         //Scrape url
-        Boolean randompick = this.btnDownload.Enabled && this.Profile.PickAlgorithm == PickAlgorithmControl.PickAlgorithmEnum.Random;
+        Boolean randompick = this.btnAutoCycle.Enabled && this.Profile.PickAlgorithm == PickAlgorithmControl.PickAlgorithmEnum.Random;
 
         // The checkbox decides whether subfolders are searched.
         SearchOption search_option = this.check.Checked ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly;
@@ -1262,7 +1258,7 @@ public sealed class ImageBrowser : UserControl
         //Finished scraping 
         this.scope.Begin(delegate()
         {
-            this.btnCopy.Enabled = true;
+            this.btnReload.Enabled = true;
         });
     }
     /// <summary>
@@ -1436,7 +1432,7 @@ public sealed class ImageBrowser : UserControl
         // While cycling, the cycle button stays enabled because it is the way to stop the cycle.
         if (!this.Profile.AutoCycle)
         {
-            this.btnDownload.Enabled = false;
+            this.btnAutoCycle.Enabled = false;
         }
         this.pb.ContextMenu = null;
     }
@@ -1445,7 +1441,7 @@ public sealed class ImageBrowser : UserControl
         this.btnBack.Enabled = false;
         this.btnNext.Enabled = false;
     }
-    private void _EnableBtns()
+    private void EnableImageBtns()
     {
         this.btnBack.Enabled = this.index > 0;
         // With an empty list, Count - 1 is -1, so Next is disabled.
@@ -1470,7 +1466,7 @@ public sealed class ImageBrowser : UserControl
     private void EnableImg()
     {
         this.btnApply.Enabled = true;
-        this.btnDownload.Enabled = true;
+        this.btnAutoCycle.Enabled = true;
         this.pb.Focus();
     }
 }

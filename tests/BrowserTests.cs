@@ -145,7 +145,7 @@ public class BrowserTests
             profile.PickAlgorithm = Sumo.Framework.Dialogs.PickAlgorithmControl.PickAlgorithmEnum.InOrder;
             Go(browser, folder);
             WaitForImage(browser, 3);
-            var cycle = Ui.Get<ToolStripButton>(browser, "btnDownload");
+            var cycle = Ui.Get<ToolStripButton>(browser, "btnAutoCycle");
             var seen = Ui.Answer(DialogResult.OK, null, 2);
             cycle.PerformClick();
             Assert.Equal(2, seen.Count);

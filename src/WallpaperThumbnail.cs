@@ -83,11 +83,11 @@ public sealed partial class WallpaperThumbnail : UserControl
         _contextMakeDesktop = this.ContextMenu.MenuItems.Add(MultiWallResources.WallpaperItem_ContextMenu_MakeDesktop);
         _contextMakeDesktop.Click += OnContextApplyClick;
 
-        MenuItem _contextRefresh = this.ContextMenu.MenuItems.Add(MultiWallResources.WallpaperItem_ContextMenu_Refresh);
-        _contextRefresh.Click += OnContextRefreshClick;
+        MenuItem contextRefresh = this.ContextMenu.MenuItems.Add(MultiWallResources.WallpaperItem_ContextMenu_Refresh);
+        contextRefresh.Click += OnContextRefreshClick;
 
-        MenuItem _contextDelete  = this.ContextMenu.MenuItems.Add(MultiWallResources.WallpaperItem_ContextMenu_Delete);
-        _contextDelete.Click += OnContextRemoveClick;
+        MenuItem contextDelete  = this.ContextMenu.MenuItems.Add(MultiWallResources.WallpaperItem_ContextMenu_Delete);
+        contextDelete.Click += OnContextRemoveClick;
     }
 
     #endregion
@@ -211,11 +211,11 @@ public sealed partial class WallpaperThumbnail : UserControl
         try
         {
             temp = Sumo.Framework.ImageHelper.FromAnyPath(this.GetWallpaper().Original);
-            string url = Sumo.Framework.UrlHelper.GetFilename(this.GetWallpaper().Original);
+            string name = Sumo.Framework.UrlHelper.GetFilename(this.GetWallpaper().Original);
 
             string fileName = FileSystemDialogs.SaveAs(
                 Environment.SpecialFolder.Desktop,
-                url, 
+                name, 
                 MultiWallResources.WallpaperItem_ContextMenu_SaveAs_FileFilter);
 
             if (string.IsNullOrEmpty(fileName))
@@ -298,10 +298,10 @@ public sealed partial class WallpaperThumbnail : UserControl
     /// </summary>
     private void GetFullImageBackground()
     {
-        Sumo.MultiWall.Wallpaper Temp = LabelText.GetFullImage(GetWallpaper().Id);
-        if (Temp != null)
+        Sumo.MultiWall.Wallpaper wallpaper = LabelText.GetFullImage(GetWallpaper().Id);
+        if (wallpaper != null)
         {
-            this.SetWallpaper(Temp);
+            this.SetWallpaper(wallpaper);
             RefreshToolTip();
         }
     }
@@ -533,9 +533,7 @@ public sealed partial class WallpaperThumbnail : UserControl
 
         _toolTip = new ToolTip();
 
-        string StringBuilder = this.GetWallpaper().GetToolTipText();
-
-        _toolTip.SetToolTip(this._thumbnail, StringBuilder);
+        _toolTip.SetToolTip(this._thumbnail, this.GetWallpaper().GetToolTipText());
     }
 
     #endregion

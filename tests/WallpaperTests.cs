@@ -177,7 +177,7 @@ public class WallpaperTests
             Drop(form, Path.Combine(folder, "image0.png"));
             Ui.Get<FancyEnumDropDownList>(form, "modeDropDown").SelectedEnum = WallpaperMode.Tile;
             Ui.Get<FancyEnumDropDownList>(form, "orientationDropDown").SelectedEnum = Rotation.FlipVertical;
-            Ui.Get<FancyEnumDropDownList>(form, "sizeDropDown").SelectedEnum = PreProcessingMode.Sepia;
+            Ui.Get<FancyEnumDropDownList>(form, "filterDropDown").SelectedEnum = PreProcessingMode.Sepia;
             Ui.Get<CheckBox>(form, "optionCheckBox").Checked = true;
             Assert.Equal(WallpaperMode.Tile, profile.WallpaperMode);
             Assert.Equal(Rotation.FlipVertical, profile.Rotation);

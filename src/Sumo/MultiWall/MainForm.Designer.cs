@@ -48,7 +48,7 @@ public sealed partial class MainForm
         this.filterLabel = new ToolStripLabel();
         this.modeDropDown = new FancyEnumDropDownList();
         this.orientationDropDown = new FancyEnumDropDownList();
-        this.sizeDropDown = new FancyEnumDropDownList();
+        this.filterDropDown = new FancyEnumDropDownList();
         this.infoPanel = new Panel();
         this.statusLabel = new Label();
         this.intervalLabel = new Label();
@@ -161,13 +161,13 @@ public sealed partial class MainForm
         this.modeDropDown.Width = 170;
         this.orientationDropDown.Name = "orientationDropDown";
         this.orientationDropDown.Width = 130;
-        this.sizeDropDown.Name = "sizeDropDown";
-        this.sizeDropDown.Width = 150;
+        this.filterDropDown.Name = "filterDropDown";
+        this.filterDropDown.Width = 150;
         this.filterToolStrip.GripStyle = ToolStripGripStyle.Hidden;
         this.filterToolStrip.Items.AddRange(new ToolStripItem[]
         {
             this.sortLabel, new ToolStripControlHost(this.modeDropDown), new ToolStripControlHost(this.orientationDropDown),
-            this.filterLabel, new ToolStripControlHost(this.sizeDropDown)
+            this.filterLabel, new ToolStripControlHost(this.filterDropDown)
         });
         this.filterToolStrip.Name = "filterToolStrip";
         this.previewPanel.BackColor = Color.Black;

@@ -76,7 +76,7 @@ public sealed partial class MainForm : Form
     private ToolStripLabel filterLabel;
     private ToolStripLabel sortLabel;
     private FancyEnumDropDownList orientationDropDown;
-    private FancyEnumDropDownList sizeDropDown;
+    private FancyEnumDropDownList filterDropDown;
     private FancyEnumDropDownList modeDropDown;
     private Panel galleryPanel;
     private Panel galleryHostPanel;
@@ -143,7 +143,7 @@ public sealed partial class MainForm : Form
         this.previousButton.Click += this.OnPreviousButtonClick;
         this.modeDropDown.SelectedItemChanged += this.OnModeChanged;
         this.orientationDropDown.SelectedItemChanged += this.OnOrientationChanged;
-        this.sizeDropDown.SelectedItemChanged += this.OnSizeFilterChanged;
+        this.filterDropDown.SelectedItemChanged += this.OnFilterChanged;
         this.backButton.Click += this.OnBackClick;
         this.forwardButton.Click += this.OnForwardClick;
         this.previewPanel.DoubleClick += this.OnPreviewDoubleClick;
@@ -191,17 +191,17 @@ public sealed partial class MainForm : Form
         // Tray menu entries: show the window, change the wallpaper, and exit.
         this.notifyIcon.ContextMenu = new ContextMenu();
 
-        var miSE = this.notifyIcon.ContextMenu.MenuItems.Add(StringResolver.Lookup(-13427353));
+        var showMenuItem = this.notifyIcon.ContextMenu.MenuItems.Add(StringResolver.Lookup(-13427353));
 
-        miSE.Click += this.OnShowClick;
+        showMenuItem.Click += this.OnShowClick;
 
-        var miCWP = this.notifyIcon.ContextMenu.MenuItems.Add(StringResolver.Lookup(-13427336));
+        var changeWallpaperMenuItem = this.notifyIcon.ContextMenu.MenuItems.Add(StringResolver.Lookup(-13427336));
 
-        miCWP.Click += this.OnChangeWallpaperClick;
+        changeWallpaperMenuItem.Click += this.OnChangeWallpaperClick;
 
-        var miE = this.notifyIcon.ContextMenu.MenuItems.Add(StringResolver.Lookup(-13427376));
+        var exitMenuItem = this.notifyIcon.ContextMenu.MenuItems.Add(StringResolver.Lookup(-13427376));
 
-        miE.Click += this.OnExitClick;
+        exitMenuItem.Click += this.OnExitClick;
 
         this.AllowDrop = true;
 
@@ -320,7 +320,7 @@ public sealed partial class MainForm : Form
         this.imageBrowser.SetUrls(new List<string>());
         this.modeDropDown.SetEnum(typeof(WallpaperMode));
         this.orientationDropDown.SetEnum(typeof(Rotation));
-        this.sizeDropDown.SetEnum(typeof(PreProcessingMode));
+        this.filterDropDown.SetEnum(typeof(PreProcessingMode));
         this.viewDropDown.SetEnum(typeof(WallpaperFilterType));
         this.viewDropDown.SelectedEnum = WallpaperFilterType.Top;
         this.previewPanel.Paint += this.OnPreviewPaint;
@@ -344,7 +344,7 @@ public sealed partial class MainForm : Form
         this.updatingControls = true;
         this.modeDropDown.SelectedEnum = this.profile.WallpaperMode;
         this.orientationDropDown.SelectedEnum = this.profile.Rotation;
-        this.sizeDropDown.SelectedEnum = this.profile.PreProcessingMode;
+        this.filterDropDown.SelectedEnum = this.profile.PreProcessingMode;
         this.modeCheckBox.Checked = this.profile.IndividualMode;
         this.optionCheckBox.Checked = this.profile.BezelToggle;
         ((Control)this.pathControl).Text = this.profile.Path;
@@ -591,11 +591,11 @@ public sealed partial class MainForm : Form
         }
     }
 
-    private void OnSizeFilterChanged(object sender, EventArgs e)
+    private void OnFilterChanged(object sender, EventArgs e)
     {
-        if (!this.updatingControls && this.sizeDropDown.SelectedEnum != null)
+        if (!this.updatingControls && this.filterDropDown.SelectedEnum != null)
         {
-            this.profile.PreProcessingMode = (PreProcessingMode)this.sizeDropDown.SelectedEnum;
+            this.profile.PreProcessingMode = (PreProcessingMode)this.filterDropDown.SelectedEnum;
             this.refreshTimer.Reset();
         }
     }

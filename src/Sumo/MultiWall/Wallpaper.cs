@@ -37,7 +37,7 @@ namespace Sumo.MultiWall
         }
 
         /// <summary>
-        /// Net score comes first and can be negative, e.g. 7 up and 9 down gives "-2 (+9 | -2)"...
+        /// Net score comes first and can be negative: 7 up and 9 down gives "-2 (+7 | -9) votes", and
         /// 7 up and 2 down gives "5 (+7 | -2) votes".
         /// </summary>
         public string GetVoteText()
